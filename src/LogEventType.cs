@@ -1,0 +1,10 @@
+namespace TorreVik.Eulear.EulearApi
+{
+    /// <summary>
+    /// Severity of a log entry.
+    /// </summary>
+    public enum LogEventType
+    {
+        Error, Warning, Verbose
+    }
+}

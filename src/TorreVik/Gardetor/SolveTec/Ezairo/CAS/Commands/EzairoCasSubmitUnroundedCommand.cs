@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace TorreVik.Gardetor.SolveTec.Ezairo.CAS.Commands
+{
+	/// <summary>
+	/// Commands that yield words as decimals, leaving rounding to whoever submits them.
+	/// </summary>
+	internal abstract class EzairoCasSubmitUnroundedCommand
+	{
+		public abstract int GetCommandId();
+		public abstract IEnumerable<decimal> CreateUnroundedDspWords();
+	}
+}
