@@ -49,7 +49,7 @@ namespace TorreVik.Eulear.EulearApi
       return points;
     }
 
-    public static IEnumerable<Point2D> Scheme2FrontInputCal(this EulearActionParams eulearActionParams, bool limitToCalibratedRange)
+    public static IEnumerable<Point2D> Scheme2FrontInputCal(this EulearActionParams eulearActionParams, bool limitToCalibratedRange = false)
     {
       return eulearActionParams.GetCalibrationPropertyGroup().Scheme2FrontInputCal(limitToCalibratedRange);
     }

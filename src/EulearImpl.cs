@@ -4,7 +4,6 @@ using System.Linq;
 using TorreVik.Eulear.EulearApi.Ezairo;
 using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using TorreVik.Eulear.EulearApi.Utilities;
 using TorreVik.Eulear.EulearApi.Wolverine;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 

@@ -352,7 +352,7 @@ namespace TorreVik.Eulear.EulearApi
         
         private async Task<PacketServerState> WriteDataAsync(long commandId, IEnumerable<long> values, byte sequence, byte? previousSequence, CancellationToken cancellationToken)
         {
-            var packetsTransmitted = this.packetInterpreter.CreatePackets(sequence: sequence, commandTransmitted: commandId, dataTransmitted: values);
+            var packetsTransmitted = this.packetInterpreter.CreatePackets(sequence: sequence, commandId: commandId, values: values);
 
             await this.transport.SendPacketsAsync(packetsTransmitted, cancellationToken);
 

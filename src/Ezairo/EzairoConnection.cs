@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Eulear.EulearApi.Utilities;
 
 namespace TorreVik.Eulear.EulearApi.Ezairo
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using TorreVik.Eulear.EulearApi.PropertyItems.Options;
 using TorreVik.Eulear.EulearApi.Wolverine.FittingTable;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine

@@ -23,7 +23,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.AGCO
 			// A disabled module is stored as a record with no data; reading back treats any record
 			// with this id as enabled.
 			if (!isEnabled)
-				return new FittingTableItem(AgcoRecordId);
+				return new FittingTableItem(AgcoRecordId, new int[0]);
 
 			// Time constants are stored in tenths of a millisecond, so 3 ms becomes 30 and 250 ms
 			// becomes 2500; the cast drops anything finer.

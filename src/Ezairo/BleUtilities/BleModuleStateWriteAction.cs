@@ -7,12 +7,12 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.BleUtilities
 {
 	class BleModuleStateWriteAction : BleUtilitiesAction
 	{
-		public override Eulear.EulearApi.PropertyItems.PropertyGroup CreateActionDefinition()
+		public override PropertyItems.PropertyGroup CreateActionDefinition()
 		{
-			return new Eulear.EulearApi.PropertyItems.PropertyGroup(Eulear.EulearApi.PropertyItems.PropertyItemIds.BleUtilities.WriteBleModuleStateActionIds.Action);
+			return new PropertyItems.PropertyGroup(PropertyItems.PropertyItemIds.BleUtilities.WriteBleModuleStateActionIds.Action);
 		}
 
-		public override IEnumerable<Eulear.EulearApi.PropertyItems.PropertyItem> DoAction(EulearActionParams eulearActionParams)
+		public override IEnumerable<PropertyItems.PropertyItem> DoAction(EulearActionParams eulearActionParams)
 		{
 			var module = GetModule(eulearActionParams);
 

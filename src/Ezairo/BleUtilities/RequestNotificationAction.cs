@@ -6,12 +6,12 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.BleUtilities
 {
 	class RequestNotificationAction : BleUtilitiesAction
 	{
-		public override Eulear.EulearApi.PropertyItems.PropertyGroup CreateActionDefinition()
+		public override PropertyItems.PropertyGroup CreateActionDefinition()
 		{
-			return new Eulear.EulearApi.PropertyItems.PropertyGroup(Eulear.EulearApi.PropertyItems.PropertyItemIds.BleUtilities.RequestNotificationActionIds.Action);
+			return new PropertyItems.PropertyGroup(PropertyItems.PropertyItemIds.BleUtilities.RequestNotificationActionIds.Action);
 		}
 
-		public override IEnumerable<Eulear.EulearApi.PropertyItems.PropertyItem> DoAction(EulearActionParams eulearActionParams)
+		public override IEnumerable<PropertyItems.PropertyItem> DoAction(EulearActionParams eulearActionParams)
 		{
 			var connectionagent = eulearActionParams.ConnectionAgent;
 

@@ -34,7 +34,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS
             var unpacker = bitPackerFactory.GetUnpacker(buffer, 24, false);
             // Each 18-bit field is signed log2 in S7.10 format, so 2^value converts it to a linear
             // power.
-            var sfpInfo = new FixedPointType(isSigned: true, integerBits: 7, fractionBits: 10);
+            var sfpInfo = new FixedPointType(true, 7, 10);
             List<double> linearSignaValues = new List<double>();
             const int numBands = (int) EzairoCasReadSnrEstimateCommandLengths.Bins;
             for (int i = 0; i < numBands; i++)

@@ -6,8 +6,6 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CASAcclimatisation
     using TorreVik.Eulear.EulearApi.PropertyItems;
     using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CASAcclimatisation;
     using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
-    using TorreVik.Eulear.EulearApi.SegmentLists;
-    using TorreVik.Eulear.EulearApi.Segments;
 
 	/// <summary>
 	/// Reads the acclimatisation block from the device and copies the decoded values into the

@@ -2,7 +2,6 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
 {
     using History;
 
-    using Segments;
 
     /// <summary>
     /// Command numbers and header constants shared by calibration reads and writes.

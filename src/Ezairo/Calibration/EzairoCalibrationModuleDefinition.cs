@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Eulear.EulearApi.Hardware;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using TorreVik.Eulear.Utilities;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Eulear.EulearApi.Hardware;
 using TorreVik.Eulear.Utilities;
 
 namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
@@ -13,6 +12,14 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
     /// </summary>
     internal static class EzairoCalibrationTableFormatter
     {
+        /// <summary>
+        /// Data types of the format specifier; a gain schedule is an evenly spaced response of
+        /// positive values (0x01).
+        /// </summary>
+        public const int FormatSpecifierEvenlySpacedPoints = CalibrationDataTypeIdsScheme2.DataTypeEvenlySpacedFrequencyResponse;
+        public const int FormatSpecifier16BitValue = CalibrationDataTypeIdsScheme2.DataType16BitValue;
+        public const int FormatSpecifierGainSchedule = CalibrationDataTypeIdsScheme2.DataTypeEvenlySpacedFrequencyResponse | CalibrationDataTypeIdsScheme2.DataModifierPositive;
+
         private static readonly FixedPointType S7F0 = new FixedPointType(true, 7, 0);
         private static readonly FixedPointType S15F0 = new FixedPointType(true, 15, 0);
 

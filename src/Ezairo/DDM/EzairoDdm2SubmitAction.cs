@@ -6,6 +6,8 @@ using System.Linq;
 
 using TorreVik.Eulear.Utilities;
 
+using TorreVik.Eulear.EulearApi.PropertyItems;
+
 using CommandHistoryIds = TorreVik.Eulear.EulearApi.History.CommandHistoryIds;
 
 using DdmPropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.DDM.DdmPropertyItemIds;

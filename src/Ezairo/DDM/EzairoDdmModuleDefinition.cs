@@ -35,7 +35,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
 
             if (ddmSupportInfo.AnyVariantSupported)
             {
-                var ddmPropertyItemFactory = new PropertyItemFactories.DdmPropertyItemFactory(enabled: true);
+                var ddmPropertyItemFactory = new PropertyItemFactories.DdmPropertyItemFactory(includeOmniThresholdAppliesToFdm: true);
                 return ddmPropertyItemFactory.CreateProperties();
             }
 

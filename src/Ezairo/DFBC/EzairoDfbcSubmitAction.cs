@@ -5,8 +5,6 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DFBC
     using Utilities;
 
     using EulearActionIds = PropertyItems.PropertyItemIds.DFBC.DfbcSubmitActionIds;
-    using PropertyItemIds = PropertyItems.PropertyItemIds.DFBC.DfbcCalibrationIds;
-    using ConnectionAgent = ConnectionAgents.ConnectionAgent;
     using PropertyInterpreters = PropertyItems.PropertyInterpreters;
     using PropertyItems = PropertyItems;
 

@@ -7,7 +7,6 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DFBC
     using PropertyItems;
     using PropertyItems.Choices;
 
-    using CalibrationIds = PropertyItems.PropertyItemIds.DFBC.DfbcCalibrationIds;
     using Utilities;
 
     /// <summary>

@@ -7,8 +7,6 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
     using DeviceConfigIds = PropertyItems.PropertyItemIds.DeviceConfig.DeviceConfigPropertyItemIds;
     using Choice = PropertyItems.Choices.Choice;
     using ChoicePropertyItem = PropertyItems.ChoicePropertyItem;
-    using ConnectionAgent = ConnectionAgents.ConnectionAgent;
-    using Logger = Utilities.Logger;
     using NumericPropertyItem = PropertyItems.NumericPropertyItem;
     using PropertyItem = PropertyItems.PropertyItem;
     using BooleanChoice = PropertyItems.Choices.BooleanChoice;

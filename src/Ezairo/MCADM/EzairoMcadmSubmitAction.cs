@@ -4,7 +4,6 @@ using System.Linq;
 using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
-using TorreVik.Eulear.EulearApi.PropertyItems.Validation;
 using TorreVik.Eulear.Utilities;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MCADM;

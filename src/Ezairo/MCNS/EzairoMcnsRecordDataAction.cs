@@ -47,7 +47,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MCNS
             // record id is present.
             if (!isEnabled)
             {
-                var bypassedMcnsFittingTableItem = new FittingTableItem(EzairoMcnsRecordId);
+                var bypassedMcnsFittingTableItem = new FittingTableItem(EzairoMcnsRecordId, new int[0]);
                 return bypassedMcnsFittingTableItem;
             }
 

@@ -36,7 +36,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MDA
             IList<long> acquiredDataAsList = acquiredData as IList<long> ?? acquiredData.ToList();
             ThrowIfIncorrectAcquiredDataLength(acquiredDataAsList.Count);
 
-            IVariableBitValuesUnpacker bitPacker = bitPackerFactory.GetUnpacker(acquiredDataAsList, 24, true);
+            IVariableBitValuesUnpacker bitPacker = bitPackerFactory.GetUnpacker(acquiredDataAsList.Select(x => (int)x), 24, true);
             // Each 24-bit word unpacks into three bytes, so 16 words give 48 bytes per block.
             int numBytes = acquiredDataAsList.Count * 3;
             return Enumerable.Range(0, numBytes).Select(_ => (byte) bitPacker.RetrieveBitsAsValue(8)).ToList();

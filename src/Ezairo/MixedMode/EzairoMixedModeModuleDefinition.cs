@@ -5,7 +5,6 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MixedMode
 
     using PropertyItems;
     using PropertyItems.Choices;
-    using PropertyItems.Query;
 
     using static PropertyItems.PropertyItemIds.Framework.CalibrationScheme2PropertyItemIds;
     using static PropertyItems.PropertyItemIds.MixedMode.MixedModePropertyItemIds;

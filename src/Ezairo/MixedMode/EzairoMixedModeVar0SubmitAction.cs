@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.EulearApi.Commands;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 using TorreVik.Eulear.EulearApi.History;

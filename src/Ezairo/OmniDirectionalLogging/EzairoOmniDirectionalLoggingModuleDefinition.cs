@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Eulear.EulearApi.Interface;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.OmniDirectionalLogging;

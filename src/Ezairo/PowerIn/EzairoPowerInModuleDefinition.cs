@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TorreVik.Eulear.EulearApi.Ezairo.ParserObjects;
 using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemFactories;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.Utilities;
-using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
 {

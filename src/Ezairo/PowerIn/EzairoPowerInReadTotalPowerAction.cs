@@ -4,7 +4,6 @@ using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.Utilities;
-using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
 {
@@ -45,7 +44,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
 
             var fftGain = (double)EzairoCommonMethods.GetFftGainFor(numFftBins);
 
-            var fixedPointFormat = new FixedPointType(isSigned: true, numberOfIntegerBits: 7, numberOfFractionalBits: 16);
+            var fixedPointFormat = new FixedPointType(true, 7, 16);
             // Each word is signed 7.16 fixed point; one is subtracted from every log2 value before
             // the conversion to dB.
             var log2PowerValues = readWords.Select(fixedPointFormat.FixedPointToDecimal).Select(x => (double)x - 1).ToArray();

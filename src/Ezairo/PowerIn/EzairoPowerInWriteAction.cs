@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using System.Linq;
-using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
 {

@@ -29,14 +29,14 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.RockerSwitch
             var connectionAgent = eulearActionParams.ConnectionAgent;
             var globalModuleCommandHistory = eulearActionParams.CommandHistories[CommandHistoryIds.GlobalModuleRAM];
 
-            // Both the read and write actions use this one configuration, so the block size and
+            // Both the read and write actions use this one configuration, so the block id start bit and
             // command ids must stay matched to the device.
             return new EzairoReaderWriter16WordBlocks(
-                numberOfWordsInBlock: 18,
+                blockIdStartBit: 18,
                 connectionAgent: connectionAgent,
-                primaryCommandHistory: globalModuleCommandHistory,
-                writeCommandId: EzairoRockerSwitchWriteCommandId,
-                readCommandId: EzairoRockerSwitchReadCommandId);
+                commandHistory: globalModuleCommandHistory,
+                baseWriteCommand: EzairoRockerSwitchWriteCommandId,
+                baseReadCommand: EzairoRockerSwitchReadCommandId);
 
         }
     }

@@ -1,6 +1,7 @@
 using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
+using TorreVik.Eulear.Utilities;
 using System.Collections.Generic;
 
 namespace TorreVik.Eulear.EulearApi.Ezairo.TelecoilAGC

@@ -7,7 +7,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.UsageLogging
     using TorreVik.Eulear.Utilities;
 
     using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework.StandardPropertyItemIds;
-    using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.UsageLogging;
+    using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.UsageLogging;
     using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.UsageLogging.UsageLoggingPropertyItemIds;
     using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.UsageLogging.UsageLoggingWriteActionIds;
 

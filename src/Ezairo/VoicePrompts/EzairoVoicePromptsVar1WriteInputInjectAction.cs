@@ -5,7 +5,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.VoicePrompts
     using TorreVik.Eulear.EulearApi.PropertyItems;
 
     using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemExtensions;
-    using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts;
+    using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts;
     using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts.VoicePromptsPropertyItemIds;
     using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts.VoicePromptsWriteInputInjectActionIds;
 

@@ -1,7 +1,5 @@
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using TorreVik.Eulear.EulearApi.PropertyItems.Measurements;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRC;
-using TorreVik.Eulear.ProductInformation;
 using TorreVik.Eulear.Utilities;
 using System;
 using System.Collections.Generic;

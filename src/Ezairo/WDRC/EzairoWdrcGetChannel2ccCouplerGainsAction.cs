@@ -1,6 +1,4 @@
-using TorreVik.Eulear.ConnectionLayers;
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using TorreVik.Eulear.EulearApi.PropertyItems.Measurements;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRC;
 using TorreVik.Eulear.Utilities;

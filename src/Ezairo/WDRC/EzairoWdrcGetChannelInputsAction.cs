@@ -1,9 +1,6 @@
-using TorreVik.Eulear.ConnectionLayers;
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using TorreVik.Eulear.EulearApi.PropertyItems.Measurements;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRC;
-using TorreVik.Eulear.ProductInformation;
 using TorreVik.Eulear.Utilities;
 using System.Collections.Generic;
 using System.Linq;

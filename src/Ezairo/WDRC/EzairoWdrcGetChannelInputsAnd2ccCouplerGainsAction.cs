@@ -1,10 +1,6 @@
-using TorreVik.Eulear.ConnectionLayers;
-using TorreVik.Eulear.ConnectionLayers.Connection;
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using TorreVik.Eulear.EulearApi.PropertyItems.Measurements;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRC;
-using TorreVik.Eulear.ProductInformation;
 using TorreVik.Eulear.Utilities;
 using System;
 using System.Collections.Generic;

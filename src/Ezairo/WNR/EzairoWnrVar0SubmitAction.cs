@@ -1,4 +1,5 @@
 using TorreVik.Eulear.EulearApi.History;
+using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.Utilities;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,10 +83,10 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
                 .ToArray();
             decimal rearInputCal = CalibrationScheme2Extensions.Scheme2SingleRearInputCal(eulearActionParams, false);
 
-            // Suppression delay and compressor time constant are fixed here. The other tuning
+            // Dual-mic detection threshold and suppression time constant are fixed here. The other tuning
             // values come from the preset chosen by strength, bin count and sample rate.
             var countCalculator = new EzairoWnrVar0Calculator(new FftBins(SampleRateHz, NumFftBins), frontInputCal, rearInputCal,
-                gainAdjusts, enabled, dualMicsEnabled, suppressionDelay: 75, compressorTimeConstant: 200,
+                gainAdjusts, enabled, dualMicsEnabled, dualMicDetectionThreshold: 75, suppressionTimeConstantms: 200,
                 numLowFrequencySuppressionBins: preset.NumLowFrequencySuppressionBins,
                 lowFrequencyCompressionRatio: preset.LowFrequencyCompressionRatio,
                 highFrequencyCompressionRatio: preset.HighFrequencyCompressionRatio,

@@ -101,9 +101,9 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
                 return null;
             }
 
-            // Values go into 24-bit words in reverse byte order. SetFromRecordData unpacks with
-            // the same word size and order, so the two must change together.
-            var packer = this.bitPackerFactory.GetPacker(isInReverseByteOrder: true);
+            // Values go into 24-bit words in the factory's byte order. SetFromRecordData unpacks
+            // with the same word size and header flag, so the two must change together.
+            var packer = this.bitPackerFactory.GetPacker(true);
             // A module that matches a preset exactly gets the short record. Anything else gets the
             // full record with every value.
             var wnrPresetChoice = FindMatchedPreset(wnrAdvancedModule);

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
+using CAS = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CAS;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.Utilities.Math;
-using TorreVik.Eulear.Utilities.ParallelHelpers;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
 {

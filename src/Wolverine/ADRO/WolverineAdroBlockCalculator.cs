@@ -3,8 +3,6 @@ using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.Utilities.Math;
-using TorreVik.Eulear.Utilities.ParallelHelpers;
 using TorreVik.Eulear.Utilities.WordRepacker;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using TorreVik.Eulear.EulearApi.MethodicalResult;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemFactories;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
+using CAS = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CAS;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.Utilities.Math;
-using TorreVik.Eulear.Utilities.ParallelHelpers;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
 {
@@ -34,7 +32,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
             return
                 new CasPropertyItemFactory(firmwareInfo.CreateFftBins(), true, true,
                     HasMinGainsAndLoudDetect(adroFirmwareInfo), false,
-                    HasAdaptiveParameters(adroFirmwareInfo)).CreateProperties(CAS.CasPropertyItemIds.AdroModule);
+                    HasAdaptiveParameters(adroFirmwareInfo), false, false).CreateProperties(CAS.CasPropertyItemIds.AdroModule);
 
         }
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
-using TorreVik.Eulear.Utilities.Math;
-using TorreVik.Eulear.Utilities.ParallelHelpers;
+using CAS = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CAS;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
 {

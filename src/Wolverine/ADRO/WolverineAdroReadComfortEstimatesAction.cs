@@ -5,8 +5,8 @@ using TorreVik.Eulear.EulearApi;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
+using CAS = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CAS;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.Utilities.ParallelHelpers;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
 {

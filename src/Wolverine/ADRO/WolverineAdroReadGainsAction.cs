@@ -4,6 +4,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
 
     using TorreVik.Eulear.EulearApi.PropertyItems;
     using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CAS;
+    using PropertyItemFactories = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemFactories;
     using TorreVik.Eulear.Utilities;
 
     /// <summary>

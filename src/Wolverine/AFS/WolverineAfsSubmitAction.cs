@@ -4,8 +4,6 @@ using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.Utilities.Math;
-using TorreVik.Eulear.Utilities.ParallelHelpers;
 using TorreVik.Eulear.Utilities.WordRepacker;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.AFS
@@ -25,7 +23,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.AFS
 
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            var propertyInterpreter = new AfsPropertiesInterpreter(eulearActionParams.PropertyToActOn);
+            var propertyInterpreter = new AfsPropertiesInterpreter((PropertyGroup)eulearActionParams.PropertyToActOn);
             // The FFT geometry comes from this action, not from the property group, so the bin
             // words always match the firmware's bin layout.
             var commandApi =

@@ -4,7 +4,6 @@ using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 using TorreVik.Eulear.Utilities;
-using TorreVik.Eulear.Utilities.Math;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.AFS
 {

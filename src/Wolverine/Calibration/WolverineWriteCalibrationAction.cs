@@ -4,6 +4,7 @@ using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using TorreVik.Eulear.Utilities;
+using WordRepacker = TorreVik.Eulear.Utilities.WordRepacker;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.Calibration
 {

@@ -6,6 +6,7 @@ using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.DDM;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using TorreVik.Eulear.Utilities;
+using WordRepacker = TorreVik.Eulear.Utilities.WordRepacker;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.DDM
 {

@@ -29,10 +29,10 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.DFBC
             }
 
             return new DfbcPropertyItemFactory(
-                propertyName: versionInfo.ModulePropertyItemId,
+                modulePropertyItemId: versionInfo.ModulePropertyItemId,
                 availableModes: versionInfo.AvailableModes,
                 defaultMode: versionInfo.DefaultMode,
-                brModesUpdate: null
+                fastAndSlowSpeedExponent: null
                 ).CreateProperties();
         }
 

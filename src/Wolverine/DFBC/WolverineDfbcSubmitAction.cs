@@ -2,6 +2,7 @@ using TorreVik.Eulear.EulearApi.History;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
 using TorreVik.Eulear.Utilities;
+using WordRepacker = TorreVik.Eulear.Utilities.WordRepacker;
 using System.Collections.Generic;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.DFBC

@@ -92,7 +92,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ENR
         {
             // Converts dB to a 4096-per-3.01 dB scale, e.g. 6 dB gives round(4096 * 6 / 3.01) =
             // 8165.
-            return EnrPropertiesInterpreter.GetActiveChannelsSnrThresholds().Select(t => CommonMath.StandardRound(4096.0 * (double)t / 3.01));
+            return EnrPropertiesInterpreter.GetActiveChannelsSnrThresholds().Select(t => (long)CommonMath.StandardRound(4096.0 * (double)t / 3.01));
         }
 
         public IEnumerable<long> GetDataType3ValuesGainMultiplier()
@@ -114,7 +114,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ENR
             var thresholds = EnrPropertiesInterpreter.GetActiveChannelDecimalsFor(noiseThresholdPropertyItemId).Select(x => (double)x);
             // Threshold and average input calibration are summed in dB before scaling by 4096 /
             // 3.01.
-            return thresholds.EulearZip(fftBinCalibrations, (threshold, cal) => CommonMath.StandardRound(4096.0 * (threshold + cal) / 3.01));
+            return thresholds.EulearZip(fftBinCalibrations, (threshold, cal) => (long)CommonMath.StandardRound(4096.0 * (threshold + cal) / 3.01));
         }
 
         private IEnumerable<double> GetAverageInputCalsForActiveChannels()

@@ -1,5 +1,6 @@
 using TorreVik.Eulear.EulearApi.Wolverine;
 using TorreVik.Eulear.Utilities;
+using WordRepacker = TorreVik.Eulear.Utilities.WordRepacker;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using TorreVik.Eulear.EulearApi.Flags;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemFactories;
 using TorreVik.Eulear.Utilities;

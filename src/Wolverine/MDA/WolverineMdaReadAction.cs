@@ -22,7 +22,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MDA
         {
             IEnumerable<byte> mdaBytesInWrongOrder
                 = WolverineMdaCommon.CreateBlockReaderWriter(eulearActionParams.ConnectionAgent, eulearActionParams.CommandHistories)
-                    .Read(beginningBlock: 1, numberOfBlocks: NumberOfMdaBlocks)
+                    .Read(startBlock: 1, numberOfBlocks: NumberOfMdaBlocks)
                         .Select(x => (byte) x);
 
             // The device returns bytes pair-swapped; ReversePairs restores their order, e.g. B A D

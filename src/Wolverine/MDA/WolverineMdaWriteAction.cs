@@ -33,7 +33,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MDA
             IEnumerable<long> mdaBytesInReversePairs = mdaDataCollection.Select(x => (long) x).ReversePairs();
 
             WolverineMdaCommon.CreateBlockReaderWriter(eulearActionParams.ConnectionAgent, eulearActionParams.CommandHistories)
-                .Send(beginningBlock: 1, dataToSend: mdaBytesInReversePairs);
+                .Send(startBlock: 1, dataToSend: mdaBytesInReversePairs);
 
             return new PropertyItem[] {};
         }

@@ -7,6 +7,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MTS
     using PropertyItems.PropertyItemIds.MTS;
     using System.Linq;
     using Utilities;
+    using WordRepacker = Utilities.WordRepacker;
 
     /// <summary>
     /// Plays three tones at a calibrated level for a set duration, then stops the stimulus.

@@ -4,6 +4,7 @@ using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MixedMode;
 using TorreVik.Eulear.Utilities;
+using WordRepacker = TorreVik.Eulear.Utilities.WordRepacker;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.MixedMode
 {

@@ -18,7 +18,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ProgramConfig
 
         public override PropertyGroup CreateProperties(ModuleDefinitionParams moduleDefinitionParams)
         {
-            return new ProgramConfigPropertyItemFactory(useDebugDefaultValues: false).CreateProperties();
+            return new ProgramConfigPropertyItemFactory(hasFlatBatteryBeeps: false).CreateProperties();
         }
 
         public override IEnumerable<EulearAction> CreateActions(ModuleDefinitionParams moduleDefinitionParams)

@@ -53,7 +53,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ProgramConfig
             // The volume fields are read back as signed values so masked negatives become negative
             // again. Beep level and frequency are taken as they are, because they are never
             // negative within their valid ranges.
-            var fixedPointType = new FixedPointType(isSigned: true, totalNumBits: 15, numDecimalBits: 0);
+            var fixedPointType = new FixedPointType(true, 15, 0);
 
             beepLevel.SetDecimal(recordData[0]);
             beepFrequency.SetDecimal(recordData[1]);

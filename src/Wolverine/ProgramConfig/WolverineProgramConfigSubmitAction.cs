@@ -7,6 +7,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ProgramConfig
     using PropertyItems;
     using PropertyItems.PropertyItemIds.Framework;
     using Utilities;
+    using WordRepacker = Utilities.WordRepacker;
 
     /// <summary>
     /// Validates the program-config settings, converts them to 20-bit words and sends them to

@@ -14,7 +14,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.RemoteControl
         
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            var words = eulearActionParams.ConnectionAgent.ReadData(command: CommandIdRead, numberOfWordsToRead: 20).ToList();
+            var words = eulearActionParams.ConnectionAgent.ReadData(commandId: CommandIdRead, numValues: 20).ToList();
             // Exactly 20 words are required, and any other count throws before decoding.
             if (words.Count != 20)
             {

@@ -35,7 +35,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
 			// Bits 4 to 7 of Variant give the block count, range 0 to 15.
 			int numberOfNotes = NumberOfWholeNotesInBlocks((firmwareModuleInfo.ModuleIdentifier.Variant & 0x00F0)>>4);
 			TuneAlertsEventsInfo eventsInfo = CreateEventsInfo(firmwareModuleInfo);
-			PropertyGroup tuneAlertsModule = eventsInfo.CreateModuleProperties(numberOfNotes, isLibrary:false);
+			PropertyGroup tuneAlertsModule = eventsInfo.CreateModuleProperties(numberOfNotes);
 
 			// Defaults must be written after the note slots exist, so this step has to follow
 			// CreateModuleProperties.

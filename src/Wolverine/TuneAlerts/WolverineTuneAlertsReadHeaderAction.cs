@@ -24,7 +24,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
             var commandId = WolverineTuneAlertsCommandCalculator.GetReadCommandForEventId(EventsInfo.EventIdFromEventName(eventName));         
 
             // Only the first unpacked value, the header, is used below.
-            var readWords = eulearActionParams.ConnectionAgent.ReadData(command: commandId, numberOfWordsToRead: 3);
+            var readWords = eulearActionParams.ConnectionAgent.ReadData(commandId: commandId, numValues: 3);
             var readBytes = Word20BitToBytes.Unpack(readWords);
             HandleReadWords(readBytes, eulearActionParams);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.Utilities.WordRepacker;
-using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.UsageLogging
 {

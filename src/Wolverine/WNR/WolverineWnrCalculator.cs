@@ -133,7 +133,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
             // ratio of zero throws, and ratios below 1 give negative words.
             decimal wordBeforeRounding = 262144 * (decimal.One - (decimal.One / compressionRatio));
             var roundedWord = CommonMath.StandardRound(wordBeforeRounding, 0);
-            return roundedWord;
+            return (long)roundedWord;
         }
 
         private long CalculateKneepointOrSingleMicThresholdWordForBin(int value, int binIndex)

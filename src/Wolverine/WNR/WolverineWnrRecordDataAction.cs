@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
-using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
 {

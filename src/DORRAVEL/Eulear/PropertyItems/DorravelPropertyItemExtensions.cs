@@ -71,7 +71,7 @@ namespace DORRAVEL.Eulear.PropertyItems
 
         public static IEnumerable<KeyValuePair<string, PropertyItem>> Flatten(this PropertyGroup parent)
         {
-            return Flatten(parent, null);
+            return Flatten(parent, (string)null);
         }
 
         public static IEnumerable<KeyValuePair<string, PropertyItem>> Flatten(this PropertyGroup parent, string rootIdentifier)

@@ -4,8 +4,21 @@ using System.Diagnostics;
 using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.Utilities;
-using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
-using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
+using CASAcclimatisation = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.CASAcclimatisation;
+using DeviceConfig = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.DeviceConfig;
+using MDA = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MDA;
+using MFI = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MFI;
+using NoiseQuietLogging = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.NoiseQuietLogging;
+using OmniDirectionalLogging = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.OmniDirectionalLogging;
+using PowerIn = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.PowerIn;
+using RockerSwitch = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.RockerSwitch;
+using Standby = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Standby;
+using TelecoilCalibration = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.TelecoilCalibration;
+using TuneAlerts = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.TuneAlerts;
+using UsageLogging = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.UsageLogging;
+using VoicePrompts = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts;
+using VolumeLearning = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VolumeLearning;
+using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 
 namespace DORRAVEL.Eulear.PropertyItems
 {

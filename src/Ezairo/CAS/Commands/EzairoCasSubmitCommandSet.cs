@@ -103,7 +103,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
         private IEnumerable<EzairoCasSubmitCommand> CreateParametersCommand()
         {
             yield return new EzairoCasSubmitParametersCommand(
-                baseCommandNumber: baseCommandNumber,
+                baseCasCommandNumber: baseCommandNumber,
                 sampleRateHz: FftBins.SampleRateHz,
                 numberOfFftBins: FftBins.NumberOfBins,
                 fixedGainEnabled: Bool(CasPropertyItemIds.FixedGainEnabled),
@@ -121,8 +121,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
                 minGainEnabled: OptBool(CasPropertyItemIds.MinGainEnabled),
                 adaptiveEnabled: OptBool(CasPropertyItemIds.AdaptiveEnabled),
                 snrThreshold_dB: OptNum(CasPropertyItemIds.SnrThreshold_dB),
-                adaptiveTimeTaken_s: OptNum(CasPropertyItemIds.AdaptionTime_s),
-                numberOfBinsPerChannel: GetActiveChannelStartBinsOrNull()
+                adaptionTime_s: OptNum(CasPropertyItemIds.AdaptionTime_s),
+                channelStartFftBins: GetActiveChannelStartBinsOrNull()
             );
         }
         private decimal Num(string propertyItemId)

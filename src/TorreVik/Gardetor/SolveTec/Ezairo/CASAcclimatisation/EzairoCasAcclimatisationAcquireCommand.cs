@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.CASAcclimatisation
+namespace TorreVik.Eulear.EulearApi.Ezairo.CASAcclimatisation
 {
 	/// <summary>
 	/// Decodes the ten words read back for gradual-gain acclimatisation; words 4 to 6 are not used.

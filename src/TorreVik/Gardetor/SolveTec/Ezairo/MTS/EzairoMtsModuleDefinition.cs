@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using TorreVik.Gardetor.SolveTec.PropertyItems;
+using TorreVik.Eulear.EulearApi.PropertyItems;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.MTS
+namespace TorreVik.Eulear.EulearApi.Ezairo.MTS
 {
     /// <summary>
     /// Offers the measurement stimulus module only when the firmware reports module 45 at version
@@ -25,7 +25,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.MTS
             return NoProperties;
         }
 
-        public override IEnumerable<GardetorAction> CreateActions(ModuleDefinitionParams moduleDefinitionParams)
+        public override IEnumerable<EulearAction> CreateActions(ModuleDefinitionParams moduleDefinitionParams)
         {
             FirmwareInfo firmwareInfo = moduleDefinitionParams.FirmwareInfo;
 
@@ -34,7 +34,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.MTS
             int numberOfFftBins = firmwareInfo.NumberOfFftBins;
             int sampleRateHz = firmwareInfo.SampleRateHz;
 
-            var gardetorActions = new List<GardetorAction>();
+            var gardetorActions = new List<EulearAction>();
             if (IsMtsSupported(firmwareInfo))
             {
                 gardetorActions.Add(new EzairoMtsStimulateAction(numberOfFftBins, sampleRateHz));

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.SolveTec.PropertyItems;
-using TorreVik.Gardetor.SolveTec.PropertyItems.Choices;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.EulearApi.PropertyItems;
+using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.NoiseGenerator
+namespace TorreVik.Eulear.EulearApi.Ezairo.NoiseGenerator
 {
     /// <summary>
     /// Stores and restores one program's noise-generator settings as a bit-packed fitting record.

@@ -1,19 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.SolveTec.History;
-using TorreVik.Gardetor.SolveTec.PropertyItems;
-using TorreVik.Gardetor.SolveTec.PropertyItems.Choices;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.EulearApi.History;
+using TorreVik.Eulear.EulearApi.PropertyItems;
+using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.NoiseGenerator
+namespace TorreVik.Eulear.EulearApi.Ezairo.NoiseGenerator
 {
     /// <summary>
     /// Sends the current noise-generator settings to the device's program RAM as a single command.
     /// </summary>
-    internal class EzairoNoiseGeneratorVar2SubmitAction : GardetorAction
+    internal class EzairoNoiseGeneratorVar2SubmitAction : EulearAction
     {
-        public override IEnumerable<PropertyItem> DoAction(GardetorActionParams gardetorActionParams)
+        public override IEnumerable<PropertyItem> DoAction(EulearActionParams gardetorActionParams)
         {
             CommandHistory commandHistory = gardetorActionParams.CommandHistories[CommandHistoryIds.ProgramRAM];
             ConnectionAgent connectionAgent = gardetorActionParams.ConnectionAgent;
@@ -47,7 +47,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.NoiseGenerator
         /// calculator's Validate runs before any data is produced, so invalid settings stop the
         /// submit before anything is sent.
         /// </summary>
-        private CommandData GetNoiseGenVarSubmitCommandData(GardetorActionParams gardetorActionParams)
+        private CommandData GetNoiseGenVarSubmitCommandData(EulearActionParams gardetorActionParams)
         {
             // The Y value of each front-input calibration point is truncated to int before being
             // passed on as frequencyHzList.

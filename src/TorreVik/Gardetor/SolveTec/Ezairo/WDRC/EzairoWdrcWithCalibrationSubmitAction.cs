@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.SolveTec.History;
-using TorreVik.Gardetor.SolveTec.PropertyItems;
-using TorreVik.Gardetor.SolveTec.PropertyItems.PropertyInterpreters;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.EulearApi.History;
+using TorreVik.Eulear.EulearApi.PropertyItems;
+using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRC
+namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
 {
     /// <summary>
     /// Writes the WDRC calibration tables and then the WDRC channel settings into program RAM, each
     /// block through its own writer keyed by command id.
     /// </summary>
-    internal class EzairoWdrcWithCalibrationSubmitAction : GardetorAction
+    internal class EzairoWdrcWithCalibrationSubmitAction : EulearAction
     {
         public EzairoWdrcWithCalibrationSubmitAction(FftBins fftBins)
         {
@@ -21,7 +21,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRC
 
         public FftBins FftBins { get; private set; }
 
-        public override IEnumerable<PropertyItem> DoAction(GardetorActionParams gardetorActionParams)
+        public override IEnumerable<PropertyItem> DoAction(EulearActionParams gardetorActionParams)
         {
             ConnectionAgent connectionAgent = gardetorActionParams.ConnectionAgent;
             CommandHistory commandHistory =
@@ -65,7 +65,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRC
         /// Gathers the WDRC module properties for the active channels into one calculator; the
         /// per-channel arrays all follow the order of ActiveChannels.
         /// </summary>
-        private EzairoWdrcCalculator CreateCalculator(GardetorActionParams gardetorActionParams)
+        private EzairoWdrcCalculator CreateCalculator(EulearActionParams gardetorActionParams)
         {
             PropertyGroup rawChannelGroup =
                 (PropertyGroup)(gardetorActionParams.PropertyToActOn[PropertyItemIds.WDRC.WdrcPropertyItemIds.WdrcModule]);
@@ -143,7 +143,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRC
         /// Create the WDRC submit commands from the calculator
         /// </summary>
         private IEnumerable<EzairoWdrcCalculator.WdrcSubmitSubCommand> CreateSumbitCommands(
-            GardetorActionParams gardetorActionParams)
+            EulearActionParams gardetorActionParams)
         {   
             return CreateCalculator(gardetorActionParams).GetSubmitSubCommands();
         }
@@ -152,7 +152,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRC
         /// Create the WDRC calibration submit commands for the active channels and bins
         /// </summary>
         private IEnumerable<CommandData> CreateWdrcCalibrationSubmitCommands(
-            GardetorActionParams gardetorActionParams)
+            EulearActionParams gardetorActionParams)
         {
             // Calibration is averaged per active channel for the input and output words, but kept
             // per FFT bin for the combined mute word.
@@ -165,7 +165,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRC
             decimal fftGainOffset_dB = EzairoCommonMethods.GetFftGainFor(FftBins.NumberOfBins);
             List<decimal> frontInput = CalibrationScheme2Extensions.Scheme2FrontInputCal(gardetorActionParams, false).Select(p => p.Y).ToList();
             List<decimal> output = CalibrationScheme2Extensions.Scheme2OutputCal(gardetorActionParams, false).Select(p => p.Y).ToList();
-            List<decimal> gainAdjusts = GardetorActionParamsExtensions.GetGainAdjusts(gardetorActionParams).ToList();
+            List<decimal> gainAdjusts = EulearActionParamsExtensions.GetGainAdjusts(gardetorActionParams).ToList();
             // Each per-bin list is reduced to one value per active channel, so index i lines up
             // with active channel i in the loop below.
             List<decimal> frontInputChannelConverted = channelStartBinsInterpreter.BinsToChannelsByAverage(frontInput).ToList();

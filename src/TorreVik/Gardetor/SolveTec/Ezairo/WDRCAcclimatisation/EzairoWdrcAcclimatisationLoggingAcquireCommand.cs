@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
+namespace TorreVik.Eulear.EulearApi.Ezairo.WDRCAcclimatisation
 {
     /// <summary>
     /// Decodes the three acclimatisation words read from the device into enabled flag, adaption

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.SolveTec.PropertyItems;
-using TorreVik.Gardetor.SolveTec.PropertyItems.Choices;
-using BasePropertyItemIds = TorreVik.Gardetor.SolveTec.PropertyItems.PropertyItemIds.WDRCAcclimatisation.WdrcAcclimatisationLoggingPropertyItemIds;
+using TorreVik.Eulear.EulearApi.PropertyItems;
+using TorreVik.Eulear.EulearApi.PropertyItems.Choices;
+using BasePropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRCAcclimatisation.WdrcAcclimatisationLoggingPropertyItemIds;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
+namespace TorreVik.Eulear.EulearApi.Ezairo.WDRCAcclimatisation
 {
     /// <summary>
     /// Exposes the acclimatisation log module only when firmware carries module 0x2A at version 1;
@@ -44,7 +44,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
             return new PropertyGroup(BasePropertyItemIds.WdrcAcclimatisationLoggingModule, propertyItems);
         }
 
-        public override IEnumerable<GardetorAction> CreateActions(ModuleDefinitionParams moduleDefinitionParams)
+        public override IEnumerable<EulearAction> CreateActions(ModuleDefinitionParams moduleDefinitionParams)
         {
             var firmwareInfo = moduleDefinitionParams.FirmwareInfo;
             if (!IsWdrcAcclimatisationSupported(firmwareInfo))
@@ -53,7 +53,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
             }
             // Both actions receive the logging period in minutes; the read action turns it into
             // seconds before decoding.
-            return new GardetorAction[]
+            return new EulearAction[]
             {
                 new EzairoWdrcAcclimatisationLoggingReadAction(firmwareInfo.LoggingPeriodMinutes),
                 new EzairoWdrcAcclimatisationLoggingWriteAction(firmwareInfo.LoggingPeriodMinutes),

@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
-using TorreVik.Gardetor.SolveTec.PropertyItems;
-using BasePropertyItemIds = TorreVik.Gardetor.SolveTec.PropertyItems.PropertyItemIds.WDRCAcclimatisation.WdrcAcclimatisationLoggingPropertyItemIds;
-using ActionIds = TorreVik.Gardetor.SolveTec.PropertyItems.PropertyItemIds.WDRCAcclimatisation.WdrcAcclimatisationLoggingReadActionIds;
+using TorreVik.Eulear.EulearApi.PropertyItems;
+using BasePropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRCAcclimatisation.WdrcAcclimatisationLoggingPropertyItemIds;
+using ActionIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WDRCAcclimatisation.WdrcAcclimatisationLoggingReadActionIds;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
+namespace TorreVik.Eulear.EulearApi.Ezairo.WDRCAcclimatisation
 {
     /// <summary>
     /// Reads the acclimatisation words from the device and copies the decoded values onto the
     /// logging module properties.
     /// </summary>
-    internal class EzairoWdrcAcclimatisationLoggingReadAction : GardetorAction
+    internal class EzairoWdrcAcclimatisationLoggingReadAction : EulearAction
     {
         public EzairoWdrcAcclimatisationLoggingReadAction(int loggingPeriodMinutes)
         {
@@ -19,7 +19,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
         
         public int LoggingPeriodMinutes { get; private set; }
 
-        public override IEnumerable<PropertyItem> DoAction(GardetorActionParams gardetorActionParams)
+        public override IEnumerable<PropertyItem> DoAction(EulearActionParams gardetorActionParams)
         {
             // The decoder expects seconds, so the firmware period in minutes is multiplied by 60.
             var ezairoWdrcAcclimatisationAcquireCommand = new EzairoWdrcAcclimatisationLoggingAcquireCommand(this.LoggingPeriodMinutes * 60);
@@ -53,7 +53,7 @@ namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
         /// acclimatisation module created by the module definition.
         /// </summary>
         void SetAcquiredSettingsOnPropertyItems(
-            EzairoWdrcAcclimatisationLoggingAcquireCommand.AcquiredSettings acquiredSettings, GardetorActionParams gardetorActionParams)
+            EzairoWdrcAcclimatisationLoggingAcquireCommand.AcquiredSettings acquiredSettings, EulearActionParams gardetorActionParams)
         {
             PropertyItem wdrcAcclimatisationLoggingPropertyItem =
                 gardetorActionParams.DeviceToActOn.Properties[PropertyItemIds.Framework.StandardPropertyItemIds.LoggingModules][BasePropertyItemIds.WdrcAcclimatisationLoggingModule];

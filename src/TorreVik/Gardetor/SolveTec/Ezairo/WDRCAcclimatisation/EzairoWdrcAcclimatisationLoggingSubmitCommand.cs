@@ -1,7 +1,7 @@
 using System;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.WDRCAcclimatisation
+namespace TorreVik.Eulear.EulearApi.Ezairo.WDRCAcclimatisation
 {
     /// <summary>
     /// Encodes enabled flag, adaption time and percent level into the three words written at

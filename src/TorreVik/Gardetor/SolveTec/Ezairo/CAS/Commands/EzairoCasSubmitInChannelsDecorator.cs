@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using TorreVik.Gardetor.SolveTec.PropertyItems.PropertyInterpreters;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.CAS.Commands
+namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
 {
 	/// <summary>
 	/// Wraps a command that produces one unrounded word per FFT bin and reduces its output to one

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.CAS.Commands
+namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
 {
 	/// <summary>
 	/// Sends output magnitude targets per FFT bin, each paired with that bin's output calibration.

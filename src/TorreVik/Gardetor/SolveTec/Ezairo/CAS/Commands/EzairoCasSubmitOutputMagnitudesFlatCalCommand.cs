@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.CAS.Commands
+namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
 {
 	/// <summary>
 	/// Sends a single output magnitude and calibration value, spread across FFT bins by per-bin

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.CAS.Commands
+namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
 {
 	/// <summary>
 	/// Commands that yield words as decimals, leaving rounding to whoever submits them.

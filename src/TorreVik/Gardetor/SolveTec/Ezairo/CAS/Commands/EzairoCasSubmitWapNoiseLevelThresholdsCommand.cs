@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorreVik.Gardetor.SolveTec.PropertyItems.PropertyInterpreters;
-using TorreVik.Gardetor.Utilities;
+using TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters;
+using TorreVik.Eulear.Utilities;
 
-namespace TorreVik.Gardetor.SolveTec.Ezairo.CAS.Commands
+namespace TorreVik.Eulear.EulearApi.Ezairo.CAS.Commands
 {
 	/// <summary>
 	/// Sends one WAP noise threshold word per channel, or per FFT bin when no channel layout is
