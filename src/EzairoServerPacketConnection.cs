@@ -222,7 +222,7 @@ namespace TorreVik.Eulear.EulearApi
 
                 // This used to use the sequence, but it was fragile because the same sequence can be repeated in ReadDataAsync.
                 // We take the count of the buffer instead as there is no caveat to that
-                return buffer.Concat(extraData.Skip(buffer.Count)).ToArray();
+                return buffer.Concat(extraData).ToArray();
             }
 
             public Task<IReadOnlyList<IReadOnlyList<byte>>> ReadPacketsAsync(int packetCount, CancellationToken token)

@@ -11,6 +11,12 @@ namespace TorreVik.Eulear.EulearApi
     public sealed class EzairoServerPacketTimings
     {
         /// <summary>
+        /// Int32.MaxValue milliseconds, the longest span that Task.Delay and
+        /// CancellationTokenSource accept.
+        /// </summary>
+        public static readonly TimeSpan MaximumAllowableTimeSpan = TimeSpan.FromMilliseconds(2147483647.0);
+
+        /// <summary>
         /// Execution and extra-read timeouts of 300 ms give a worst case of 600 + 300 + 300 = 1200
         /// ms per command.
         /// </summary>
@@ -21,12 +27,6 @@ namespace TorreVik.Eulear.EulearApi
                     acknolwedgementDelay: TimeSpan.FromMilliseconds(300),
                     pollingDelay: TimeSpan.FromMilliseconds(30)
         );
-
-        /// <summary>
-        /// Int32.MaxValue milliseconds, the longest span that Task.Delay and
-        /// CancellationTokenSource accept.
-        /// </summary>
-        public static readonly TimeSpan MaximumAllowableTimeSpan = TimeSpan.FromMilliseconds(2147483647.0);
 
         public EzairoServerPacketTimings(TimeSpan commandTransmissionTimeout, TimeSpan commandExecuteTimeout, TimeSpan readExtraDataTimeout, TimeSpan acknolwedgementDelay, TimeSpan pollingDelay)
         {

@@ -123,15 +123,15 @@ namespace TorreVik.Eulear.EulearApi
             }
             var totalWordCount = 1 + dataWordCount;
             // Example with 64-byte packets: the first packet holds (64-1)/3 = 21 words. 30 data
-            // words make 31 in total, leaving 10 words, which is 30 bytes; ceil(30/64) = 1, so 2
+            // words make 31 in total, leaving 10 words; ceil(10/21) = 1, so 2
             // packets.
             var wordsInFirstPacket = (packetByteCount - 1) / BytesPerWord;
 
             var remainingWordCount = totalWordCount - wordsInFirstPacket;
-            // Follow-up packets are counted at packetByteCount bytes each, including their
-            // sequence byte. When everything fits in the first packet, the remainder is 0 or
-            // negative, which gives 0 or fewer extra packets.
-            var remainingPacketCount = (int) Math.Ceiling((double) (BytesPerWord*remainingWordCount)/packetByteCount);
+            // A follow-up packet holds packetByteCount/3 whole words, as no word is split across
+            // packets. When everything fits in the first packet, the remainder is 0 or negative,
+            // which gives 0 or fewer extra packets.
+            var remainingPacketCount = (int) Math.Ceiling((double) remainingWordCount/(packetByteCount/BytesPerWord));
             var totalPacketCount = 1 + remainingPacketCount;
             return totalPacketCount;
         }

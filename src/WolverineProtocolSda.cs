@@ -15,7 +15,7 @@ namespace TorreVik.Eulear.EulearApi
 
     public override IEnumerable<long> ReadData(Transport transport, long commandId, int numValues)
     {
-      return WolverineCommsFormatter.Decode(transport.ReceiveData(numValues));  
+      return WolverineCommsFormatter.Decode(transport.ReceiveData(numValues + 3));  
     }
   }
 }

@@ -20,7 +20,7 @@ namespace TorreVik.Eulear.EulearApi
 
     public override IEnumerable<long> ReadData(Transport transport, long commandId, int numValues)
     {
-      return WolverineCommsFormatter.Decode(transport.ReceiveData(numValues));
+      return WolverineCommsFormatter.Decode(transport.ReceiveData(numValues + 3));
     }
 
     private IEnumerable<byte> GenerateShortCommand(long commandId)

@@ -69,8 +69,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MixedMode
                 return NoCalibrationIdsRequired;
             }
 
-            // Calibration 5 supplies the telecoil sensitivity read by the submit action.
-            return new[] { 5 };
+            // Calibration 7 supplies the telecoil sensitivity read by the submit action.
+            return new[] { 7 };
         }
 
         public override IEnumerable<string> GetTags()
