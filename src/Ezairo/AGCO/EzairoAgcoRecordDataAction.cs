@@ -20,10 +20,10 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.AGCO
 
 			var isEnabled = module[PropertyItemIds.AGCO.AgcoPropertyItemIds.Enabled].AsBool();
 
-			// A disabled module is stored as a record with no data; reading back treats any record
-			// with this id as enabled.
+			// A disabled module has no record: null data removes it, as reading back treats any
+			// record with this id as enabled.
 			if (!isEnabled)
-				return new FittingTableItem(AgcoRecordId, new int[0]);
+				return new FittingTableItem(AgcoRecordId, null);
 
 			// Time constants are stored in tenths of a millisecond, so 3 ms becomes 30 and 250 ms
 			// becomes 2500; the cast drops anything finer.

@@ -43,11 +43,11 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MCNS
         {
             var mcnsProperties = program[McnsPropertyItemIds.McnsModule];
             var isEnabled = mcnsProperties[McnsPropertyItemIds.Enabled].AsBool();
-            // A disabled module is stored as a record with no data. It is still emitted so the
-            // record id is present.
+            // A disabled module has no record: null data removes it, as the reader takes any
+            // record with this id as enabled.
             if (!isEnabled)
             {
-                var bypassedMcnsFittingTableItem = new FittingTableItem(EzairoMcnsRecordId, new int[0]);
+                var bypassedMcnsFittingTableItem = new FittingTableItem(EzairoMcnsRecordId, null);
                 return bypassedMcnsFittingTableItem;
             }
 
