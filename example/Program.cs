@@ -11,8 +11,9 @@ namespace TorreVik.Eulear.Example
 {
     /// <summary>
     /// Opens a session on a stand-in hearing aid (stubs/), sets properties, runs actions and prints what came back:
-    ///   dotnet run --project example -- &lt;device-file&gt; &lt;connection&gt; [--key N] [properties.X=V | actions.X=V | ActionName]...
-    /// connection: ezairo, ezairo-packets, wolverine-sda, wolverine-i2c, voyageur.
+    ///   dotnet run --project example -- &lt;device-file&gt; &lt;connection&gt; [--key N] [--queue LIVE] [properties.X=V | actions.X=V | ActionName]...
+    /// connection: ezairo, ezairo-packets, wolverine-sda, wolverine-i2c, voyageur. With --queue, each property set also
+    /// queues its write action; the queue runs at the end, with its follow-up saves, ordered for the live program LIVE.
     /// </summary>
     public static class Program
     {
@@ -27,13 +28,8 @@ namespace TorreVik.Eulear.Example
             {
                 var simulatedDevice = SimulatedDevice.Load(args[0]);
                 var rest = args.Skip(2).ToList();
-                long key = 0;
-                var keyAt = rest.IndexOf("--key");
-                if (keyAt >= 0)
-                {
-                    key = ParseNumber(rest[keyAt + 1]);
-                    rest.RemoveRange(keyAt, 2);
-                }
+                var key = TakeOption(rest, "--key") ?? 0;
+                var liveProgram = TakeOption(rest, "--queue");
 
                 var eulear = new EulearApi.Eulear();
                 var createParams = Connect(args[1], simulatedDevice);
@@ -41,7 +37,7 @@ namespace TorreVik.Eulear.Example
                 var device = eulear.CreateDevice(createParams);
                 try
                 {
-                    Run(eulear, device, rest);
+                    Run(eulear, device, rest, liveProgram);
                     Console.WriteLine("# commands received by the device");
                     foreach (var command in simulatedDevice.Received)
                     {
@@ -94,8 +90,9 @@ namespace TorreVik.Eulear.Example
             return new EulearCreateDeviceParams { Connection = connection, HearingAidPlatform = platform };
         }
 
-        private static void Run(EulearApi.Eulear eulear, Device device, IList<string> arguments)
+        private static void Run(EulearApi.Eulear eulear, Device device, IList<string> arguments, long? liveProgram)
         {
+            var queue = new List<SerialisedAction>();
             if (!arguments.Any(a => !a.Contains('=')))
             {
                 Console.WriteLine("# actions");
@@ -123,6 +120,23 @@ namespace TorreVik.Eulear.Example
                     throw new ArgumentException($"The device has no {path}");
                 }
                 SerialisedPropertyItem.WriteValueToTarget(target, argument.Substring(equals + 1));
+                var write = root == device.Properties ? SerialisedAction.GetWriteActionForIdentifier(path.Substring(path.IndexOf('.') + 1)) : null;
+                if (liveProgram.HasValue && write != null && !queue.Contains(write))
+                {
+                    queue.Add(write);
+                }
+            }
+            if (liveProgram.HasValue)
+            {
+                foreach (var action in SerialisedAction.OptimiseActionOrder(queue.Concat(SerialisedAction.GetRequiredSubsequentActions(queue)), (int)liveProgram.Value))
+                {
+                    Console.WriteLine($"# {action.Identifier}");
+                    foreach (var argument in action.Properties)
+                    {
+                        argument.WriteValueToTarget(device.Actions[action.Identifier][argument.QualifiedIdentifier]);
+                    }
+                    Print(eulear.ExecuteAction(action.Identifier, device).SelectMany(Flatten));
+                }
             }
         }
 
@@ -141,8 +155,18 @@ namespace TorreVik.Eulear.Example
             }
         }
 
-        private static long ParseNumber(string text)
+        /// <summary>
+        /// Removes "name N" from the arguments and returns N (hex with 0x, or decimal), or null when absent.
+        /// </summary>
+        private static long? TakeOption(List<string> arguments, string name)
         {
+            var at = arguments.IndexOf(name);
+            if (at < 0)
+            {
+                return null;
+            }
+            var text = arguments[at + 1];
+            arguments.RemoveRange(at, 2);
             return text.StartsWith("0x") ? Convert.ToInt64(text.Substring(2), 16) : long.Parse(text);
         }
     }
