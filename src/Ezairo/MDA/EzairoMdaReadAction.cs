@@ -41,8 +41,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MDA
             }
 
             decimal sectionIndex = eulearActionParams.PropertyToActOn[MdaGetSectionActionIds.SectionToGetIndex].GetDecimal();
-            // The upper bound passed here is NumberOfMdaBlocks itself, not NumberOfMdaBlocks - 1.
-            ExceptionMethods.ThrowInvalidOperationIfValueOutOfRange(MdaGetSectionActionIds.SectionToGetIndex, "", sectionIndex, 0, NumberOfMdaBlocks);
+            // Sections are the blocks 0 to NumberOfMdaBlocks - 1.
+            ExceptionMethods.ThrowInvalidOperationIfValueOutOfRange(MdaGetSectionActionIds.SectionToGetIndex, "", sectionIndex, 0, NumberOfMdaBlocks - 1);
             // The decimal index is cast to int, which drops any fraction.
             return (int)sectionIndex;
         }

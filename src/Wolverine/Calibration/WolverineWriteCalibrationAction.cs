@@ -120,8 +120,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.Calibration
             //bit 15 is WRITE TO NVS
             var numBlocks = submitWords.Count/16 & 0xFF;
 
-            // Bit 15 requests a write to non-volatile storage; this word cannot match the reader's
-            // version check as written.
+            // Bit 15 requests a write to non-volatile storage; its high byte 0x80 is also the
+            // version 2 marker that the reader checks.
             submitWords[0] = 0x8000 | numBlocks;
             return submitWords;
         }
