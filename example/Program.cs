@@ -119,7 +119,7 @@ namespace TorreVik.Eulear.Example
                 {
                     throw new ArgumentException($"The device has no {path}");
                 }
-                SerialisedPropertyItem.WriteValueToTarget(target, argument.Substring(equals + 1));
+                SerialisedPropertyItem.WriteValueToTarget(target, argument.Substring(equals + 1), root == device.Actions);
                 var write = root == device.Properties ? SerialisedAction.GetWriteActionForIdentifier(path.Substring(path.IndexOf('.') + 1)) : null;
                 if (liveProgram.HasValue && write != null && !queue.Contains(write))
                 {

@@ -36,10 +36,10 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
             var gainAdjusts = eulearActionParams.CopyWithNewPropertyToActOn(programPropertyItem).GetGainAdjusts();
             var calInterpreter = new CalibrationInterpreterScheme1(eulearActionParams.GetCalibrationPropertyGroup(), gainAdjusts, FftBins);
             // Each word is divided by 4096 and scaled by 6.02 dB, then the bin's total gain
-            // calibration is subtracted; e.g. a word of 8192 gives 2 × 6.02 = 12.04 dB before
+            // calibration and the program's gain adjust are subtracted; e.g. a word of 8192 gives 2 × 6.02 = 12.04 dB before
             // calibration. The calibration points are indexed by bin, so the word count must not
             // exceed them.
-            var outputValues = words.Select((x, i) => (((decimal)FixedPointType.S19F0.FixedPointToDecimal(x) / 4096) * 6.02M) - calInterpreter.TotalGainCalPoints[i].Y).Select(y => y.StandardRound());
+            var outputValues = words.Select((x, i) => (((decimal)FixedPointType.S19F0.FixedPointToDecimal(x) / 4096) * 6.02M) - calInterpreter.TotalGainCalPoints[i].Y - calInterpreter.GainAdjustPoints[i].Y).Select(y => y.StandardRound());
 
             var gainsDoublePropertyItem = new NumericCollectionPropertyItem(CasReadGainsActionIds.Out.Gains_dB);
             gainsDoublePropertyItem.Values.AddRange(outputValues);

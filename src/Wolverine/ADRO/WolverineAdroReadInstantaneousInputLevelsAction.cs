@@ -37,7 +37,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
             var inputMagnitudes = words.Take(FftBins.NumberOfBins).Select((x, i) => (((decimal)FixedPointType.S19F0.FixedPointToDecimal(x) / 4096) * 3.01M) - calInterpreter.TotalOutputCalPoints[i].Y).Select(y => y.StandardRound());
             // Skip restarts the index at zero, so gain word i lines up with calibration point i
             // and with magnitude i.
-            var gainMagnitudes = words.Skip(FftBins.NumberOfBins).Select((x, i) => (((decimal)FixedPointType.S19F0.FixedPointToDecimal(x) / 4096) * 6.02M) - calInterpreter.TotalGainCalPoints[i].Y).Select(y => y.StandardRound());
+            var gainMagnitudes = words.Skip(FftBins.NumberOfBins).Select((x, i) => (((decimal)FixedPointType.S19F0.FixedPointToDecimal(x) / 4096) * 6.02M) - calInterpreter.TotalGainCalPoints[i].Y - calInterpreter.GainAdjustPoints[i].Y).Select(y => y.StandardRound());
             // Both sides are already rounded, so the difference is taken between rounded values.
             var combinedValues = inputMagnitudes.EulearZip(gainMagnitudes, (mag, gain) => mag - gain);
 
