@@ -11,7 +11,7 @@ namespace TorreVik.Eulear.Example
 {
     /// <summary>
     /// Opens a session on a stand-in hearing aid (stubs/), sets properties, runs actions and prints what came back:
-    ///   dotnet run --project example -- &lt;device-file&gt; &lt;connection&gt; [--key N] [--queue LIVE] [properties.X=V | actions.X=V | ActionName]...
+    ///   dotnet run --project example -- &lt;device-file&gt; &lt;connection&gt; [--key N] [--option NAME]... [--queue LIVE] [properties.X=V | actions.X=V | ActionName]...
     /// connection: ezairo, ezairo-packets, wolverine-sda, wolverine-i2c, voyageur. With --queue, each property set also
     /// queues its write action; the queue runs at the end, with its follow-up saves, ordered for the live program LIVE.
     /// </summary>
@@ -34,6 +34,11 @@ namespace TorreVik.Eulear.Example
                 var eulear = new EulearApi.Eulear();
                 var createParams = Connect(args[1], simulatedDevice);
                 createParams.CommsUnlockKey = key;
+                for (var at = rest.IndexOf("--option"); at >= 0; at = rest.IndexOf("--option"))
+                {
+                    createParams.Options.Add(rest[at + 1]);
+                    rest.RemoveRange(at, 2);
+                }
                 var device = eulear.CreateDevice(createParams);
                 try
                 {
