@@ -121,7 +121,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CASAcclimatisation
 		private static int ConvertGainToDspValue(int gain)
 		{
 			// Gain in dB becomes a value with 65536 per 3.01 dB, masked to 24-bit two's
-			// complement; -1 dB gives round(-21772.7) = -21773, sent as 0xFFAAD3.
+			// complement; -1 dB gives round(-21772.7) = -21773, sent as 0xFFAAF3.
 			return (CommonMath.StandardRound(gain * 65536 / 3.01) & 0xffffff);
 		}
 
