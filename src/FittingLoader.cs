@@ -15,6 +15,8 @@ namespace TorreVik.Eulear.EulearApi
 
         public virtual void LoadFitting(ProgramInfo programInfo, EulearActionParams eulearActionParams)
         {
+            // A disabled (cleared) program is refused before anything is sent.
+            ThrowIfProgramNotEnabled(programInfo, eulearActionParams);
             // The load is recorded in history only after SendData returns, so a failed send leaves
             // history unchanged.
             var loadFittingCommand = GenerateLoadFittingCommand(programInfo);

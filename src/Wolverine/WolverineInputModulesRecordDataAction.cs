@@ -19,9 +19,14 @@ namespace TorreVik.Eulear.EulearApi.Wolverine
             return new PropertyGroup(PropertyItemIds.Framework.InputModulesRecordDataActionIds.Action);
         }
 
+        /// <summary>
+        /// Record 2 with empty data while ADM is the selected input module; null data (record
+        /// removed) otherwise.
+        /// </summary>
         public override FittingTableItem GetFittingTableItem(PropertyItem program)
         {
-            return null;
+            var isAdm = program[PropertyItemIds.Framework.StandardPropertyItemIds.InputModule].AsChoice().Value.ChoiceIdentifier == RecordIdToInputModuleChoiceId[2];
+            return new FittingTableItem(2, isAdm ? new int[0] : null);
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ADM
             {
                 actions.Add(new WolverineGenericAdmGainAdjustAction(AdmPropertyItemIds.AdmModule, firmwareInfo.SampleRateHz));
                 actions.Add(new WolverineAdmLiveDisplayReadAction());
+                actions.Add(new SimpleInputModeNameIdAction(AdmPropertyItemIds.AdmModule, 4));
             }
             return actions;
         }
