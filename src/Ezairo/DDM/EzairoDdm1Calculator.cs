@@ -51,10 +51,10 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
             long omniThreshold = -8388608;
             if (OmniThresholdAppliesToFdm || DdmModeValue == DdmMode.AdaptiveDirectionalMic)
             {
-                // Log2 of half the bin count plus (threshold + input cal) / 30.1, in 16.16 form,
+                // Log2 of half the bin count plus (threshold + input cal) / 3.01, in 16.16 form,
                 // then clipped to signed 24 bits. With 128 bins and a sum of 0 this gives 65536 *
                 // 6 = 393216.
-                omniThreshold = (long)CommonMath.ClipToLimits((decimal)CommonMath.StandardRound(65536.0 * (Math.Log((double)FftBins.NumberOfBins / 2.0, 2) + (double)((OmniThreshold + AverageInputCal) / 30.1M))), -8388608, 8388607);
+                omniThreshold = (long)CommonMath.ClipToLimits((decimal)CommonMath.StandardRound(65536.0 * (Math.Log((double)FftBins.NumberOfBins / 2.0, 2) + (double)((OmniThreshold + AverageInputCal) / 3.01M))), -8388608, 8388607);
             }
             // Masks to 24 bits so negative values are sent as two's complement within the word.
             return omniThreshold & 0x00FFFFFF;

@@ -65,7 +65,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
                 if (IsWdrcCalibrationSupported(firmwareInfo))
                 {
                     result.Add(new EzairoWdrcWithCalibrationRecordDataAction(fftBins, moduleDefinitionParams.RecordDataBitValuePackerFactory));
-                    result.Add(new EzairoWdrcWithCalibrationAfterSetRecordDataAction(fftBins.NumberOfBins, moduleDefinitionParams.RecordDataBitValuePackerFactory));
+                    result.Add(new EzairoWdrcWithCalibrationAfterSetRecordDataAction(fftBins.NumberOfBins, VariableBitValuePackerFactory.LegacyInstance));
                     result.Add(new EzairoWdrcWithCalibrationSubmitAction(fftBins));
                 }
                 else
