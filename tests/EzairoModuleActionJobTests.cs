@@ -22,10 +22,10 @@ namespace TorreVik.Eulear.Tests
             var mark = s.Stand.Received.Count;
             s.Set("GlobalModules.BleUtilitiesModule.ModuleState", "BleModuleState.Sleep");
             s.Run("WriteBleModuleStateAction");
-            SetAction(s, "WriteBleAdvertisingDataAction.AdvertisingDataToWrite", "HelloAid");
+            s.SetAction("WriteBleAdvertisingDataAction.AdvertisingDataToWrite", "HelloAid");
             s.Run("WriteBleAdvertisingDataAction");
             s.Run("RequestNotificationAction");
-            SetAction(s, "RequestBleRebootAction.ShouldClearBonds", "Boolean.True");
+            s.SetAction("RequestBleRebootAction.ShouldClearBonds", "Boolean.True");
             s.Run("RequestBleRebootAction");
             var sent = s.SentFrom(mark);
             Assert.Equal(new long[] { 0x800852, 0x803852, 0x802852, 0x804852 }, sent.Select(c => c.CommandId));
@@ -42,9 +42,9 @@ namespace TorreVik.Eulear.Tests
             var mark = s.Stand.Received.Count;
             s.Set("GlobalModules.BleUtilitiesModule.ModuleState", "BleModuleState.Reboot");
             Assert.Throws<InvalidOperationException>(() => s.Run("WriteBleModuleStateAction"));
-            SetAction(s, "WriteBleAdvertisingDataAction.AdvertisingDataToWrite", "ééééééé"); // 7 characters, 14 bytes
+            s.SetAction("WriteBleAdvertisingDataAction.AdvertisingDataToWrite", "ééééééé"); // 7 characters, 14 bytes
             s.Run("WriteBleAdvertisingDataAction");
-            SetAction(s, "WriteBleAdvertisingDataAction.AdvertisingDataToWrite", "éééééééé"); // 8 characters, 16 bytes
+            s.SetAction("WriteBleAdvertisingDataAction.AdvertisingDataToWrite", "éééééééé"); // 8 characters, 16 bytes
             Assert.Throws<InvalidOperationException>(() => s.Run("WriteBleAdvertisingDataAction"));
             Assert.Single(s.SentFrom(mark));
         }
@@ -64,7 +64,7 @@ namespace TorreVik.Eulear.Tests
             var raw = s.Run("CasReadSnrEstimateRawAction");
             Assert.Equal(string.Join(",", Enumerable.Repeat("4096", 10)), raw["SignalAndNoiseChannelLog2Values"]);
             Assert.Equal(string.Join(",", Enumerable.Repeat("2048", 10)), raw["NoiseChannelLog2Values"]);
-            SetAction(s, "CasReadInstantaneousInputLevelsAction.ProgramIndexToGetInputModeDataFrom", "8");
+            s.SetAction("CasReadInstantaneousInputLevelsAction.ProgramIndexToGetInputModeDataFrom", "8");
             Assert.Throws<ArgumentException>(() => s.Run("CasReadInstantaneousInputLevelsAction"));
         }
 
@@ -113,9 +113,9 @@ namespace TorreVik.Eulear.Tests
             using var s = new Session("ezairo-1.txt");
             var mark = s.Stand.Received.Count;
             Assert.Equal("0", s.Run("GetDisconnectCheckValueAction")["DisconnectCheckValue"]); // status 0x000080: bits 12-19 clear
-            SetAction(s, "SetDisconnectCheckValueAction.DisconnectCheckValue", "90");
+            s.SetAction("SetDisconnectCheckValueAction.DisconnectCheckValue", "90");
             s.Run("SetDisconnectCheckValueAction");
-            SetAction(s, "SetDisconnectCheckValueAction.DisconnectCheckValue", "256");
+            s.SetAction("SetDisconnectCheckValueAction.DisconnectCheckValue", "256");
             Assert.Throws<InvalidOperationException>(() => s.Run("SetDisconnectCheckValueAction"));
             var sent = s.SentFrom(mark);
             Assert.Equal(new long[] { 0x800080, 0x85A070 }, sent.Select(c => c.CommandId));
@@ -169,8 +169,8 @@ namespace TorreVik.Eulear.Tests
         {
             using var s = new Session("ezairo-1.txt");
             s.Run("ReadCalibrationAction");
-            SetAction(s, "MtsStimulateAction.Duration_ms", "5");
-            SetAction(s, "MtsStimulateAction.Level_dB", "70");
+            s.SetAction("MtsStimulateAction.Duration_ms", "5");
+            s.SetAction("MtsStimulateAction.Level_dB", "70");
             var mark = s.Stand.Received.Count;
             s.Run("MtsStimulateAction");
             s.Run("MtsStopAction");
@@ -180,7 +180,7 @@ namespace TorreVik.Eulear.Tests
             Assert.Equal(new long[] { 1, 64, 32, 96, 487315, 1104 }, sent[0].Words);
             Assert.Equal(new long[6], sent[3].Words);
             Assert.Equal(new long[6], sent[4].Words);
-            SetAction(s, "MtsStimulateAction.ThirdTone_Hz", "9000");
+            s.SetAction("MtsStimulateAction.ThirdTone_Hz", "9000");
             Assert.Throws<InvalidOperationException>(() => s.Run("MtsStimulateAction"));
             Assert.Equal(5, s.SentFrom(mark).Count);
         }
@@ -283,9 +283,6 @@ namespace TorreVik.Eulear.Tests
             dio.Run("DeviceConfigWriteAction");
             Assert.Equal(153, dio.SentFrom(mark)[0].Words[5]); // 1.2 / 2.0 * 255
         }
-
-        private static void SetAction(Session session, string path, string value) =>
-            SerialisedPropertyItem.WriteValueToTarget(session.Device.Actions[path], value);
 
         /// <summary>Words zero-padded to a 16-word block.</summary>
         private static long[] Block(params long[] words) => words.Concat(new long[16]).Take(16).ToArray();

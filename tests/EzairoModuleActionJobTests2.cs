@@ -13,11 +13,6 @@ namespace TorreVik.Eulear.Tests
     /// <summary>Jobs 25 to 36: the Ezairo module actions from remote control to WNR presets.</summary>
     public class EzairoModuleActionJobTests2
     {
-        private static void SetAction(Session session, string path, string value, bool resize = false)
-        {
-            SerialisedPropertyItem.WriteValueToTarget(session.Device.Actions[path], value, resize);
-        }
-
         private static long[] Words(Session session, long commandId) => session.Stand.StoredWords(commandId).ToArray();
 
         private static long[] Block(params long[] words) => words.Concat(new long[16 - words.Length]).ToArray();
@@ -32,10 +27,10 @@ namespace TorreVik.Eulear.Tests
                 var read = session.Run("RemoteControlReadAction");
                 Assert.Equal(("12", "2", "18", "-12", "15"), (read["CurrentVolume_dB"], read["CurrentProgramIndex"], read["MaxVolume_dB"], read["MinVolume_dB"], read["ValidProgramsMask"]));
 
-                SetAction(session, "RemoteControlSetProgramAction.ProgramIndexToSet", "3");
+                session.SetAction("RemoteControlSetProgramAction.ProgramIndexToSet", "3");
                 session.Run("RemoteControlSetProgramAction");
                 Assert.Equal(new long[] { 0x7FFFFF, 3 }, Words(session, 0x800362));
-                SetAction(session, "RemoteControlSetVolumeAction.VolumeToSet_dB", "-6.02");
+                session.SetAction("RemoteControlSetVolumeAction.VolumeToSet_dB", "-6.02");
                 session.Run("RemoteControlSetVolumeAction");
                 Assert.Equal(new long[] { 0xFF0000, 0x7FFFFF }, Words(session, 0x800362));
             }
@@ -129,7 +124,7 @@ namespace TorreVik.Eulear.Tests
             using (var session = new Session("ezairo-1.txt"))
             {
                 session.Run("ReadCalibrationAction");
-                SetAction(session, "TuneAlertsWriteAction.EventName", "VolumeUp");
+                session.SetAction("TuneAlertsWriteAction.EventName", "VolumeUp");
                 session.Set("GlobalModules.TuneAlertsModule.VolumeUp.CustomId", "18");
                 var mark = session.Stand.Received.Count;
                 session.Run("TuneAlertsWriteAction");
@@ -143,7 +138,7 @@ namespace TorreVik.Eulear.Tests
                 Assert.Equal(Block(1), Words(session, 0xFC02F2));
 
                 session.Stand.Send(0x8122F2, new long[] { 0x50 });
-                SetAction(session, "TuneAlertsReadHeaderAction.EventName", "Standby");
+                session.SetAction("TuneAlertsReadHeaderAction.EventName", "Standby");
                 session.Run("TuneAlertsReadHeaderAction");
                 Assert.Equal("Boolean.False", session["GlobalModules.TuneAlertsModule.Standby.Enabled"].ValueAsString());
                 Assert.Equal(5m, session["GlobalModules.TuneAlertsModule.Standby.CustomId"].GetDecimal());
@@ -159,7 +154,7 @@ namespace TorreVik.Eulear.Tests
             using (var session = new Session("ezairo-2.txt"))
             {
                 session.Stand.Send(0x8142F2, new long[] { 0x30 });
-                SetAction(session, "TuneAlertsReadHeaderAction.EventName", "Program0");
+                session.SetAction("TuneAlertsReadHeaderAction.EventName", "Program0");
                 session.Run("TuneAlertsReadHeaderAction");
                 Assert.Equal(("Boolean.False", 3m), (session["GlobalModules.TuneAlertsModule.Program0.Enabled"].ValueAsString(), session["GlobalModules.TuneAlertsModule.Program0.CustomId"].GetDecimal()));
             }
@@ -204,13 +199,13 @@ namespace TorreVik.Eulear.Tests
                 session.Run("VoicePromptsWriteInputInjectAction");
                 Assert.Equal(new long[] { 0 }, Words(session, 0x807352));
 
-                SetAction(session, "VoicePromptsReadHeaderAction.EventName", "LowBatteryWarning");
+                session.SetAction("VoicePromptsReadHeaderAction.EventName", "LowBatteryWarning");
                 session.Run("VoicePromptsReadHeaderAction");
                 Assert.Equal(-10m, session["VoicePromptsModule.LowBatteryWarning.Volume_dB"].GetDecimal());
 
                 // Program0 is event 1: enabled with 12 dBFS, one block, the volume word, custom id, then six 4-bit samples a word.
-                SetAction(session, "VoicePromptsWriteAction.EventName", "Program0");
-                SetAction(session, "VoicePromptsWriteAction.VoicePromptSamples", "1,2,3,4,5,6,7,8", resize: true);
+                session.SetAction("VoicePromptsWriteAction.EventName", "Program0");
+                session.SetAction("VoicePromptsWriteAction.VoicePromptSamples", "1,2,3,4,5,6,7,8", resize: true);
                 session.Set("VoicePromptsModule.Program0.CustomId", "5");
                 session.Set("VoicePromptsModule.Program0.Volume_dB", "12");
                 session.Run("VoicePromptsWriteAction");
@@ -218,18 +213,18 @@ namespace TorreVik.Eulear.Tests
 
                 // Enabled state and volume rewrite the header read back from event 0.
                 session.Set("VoicePromptsModule.LowBatteryWarning.Enabled", "Boolean.False");
-                SetAction(session, "VoicePromptsSetEnabledStateAction.EventName", "LowBatteryWarning");
+                session.SetAction("VoicePromptsSetEnabledStateAction.EventName", "LowBatteryWarning");
                 session.Run("VoicePromptsSetEnabledStateAction");
                 Assert.Equal(Block(0x1EC, 1, 0x051884), Words(session, 0x800352));
                 session.Set("VoicePromptsModule.LowBatteryWarning.Volume_dB", "6");
-                SetAction(session, "VoicePromptsSetVolumeAction.EventName", "LowBatteryWarning");
+                session.SetAction("VoicePromptsSetVolumeAction.EventName", "LowBatteryWarning");
                 session.Run("VoicePromptsSetVolumeAction");
                 Assert.Equal(Block(0x00D, 1, 0x2026F3), Words(session, 0x800352));
 
                 var mark = session.Stand.Received.Count;
-                SetAction(session, "VoicePromptsPlayAction.EventName", "Program0");
+                session.SetAction("VoicePromptsPlayAction.EventName", "Program0");
                 session.Run("VoicePromptsPlayAction");
-                SetAction(session, "VoicePromptsClearAction.EventName", "Program0");
+                session.SetAction("VoicePromptsClearAction.EventName", "Program0");
                 session.Run("VoicePromptsClearAction");
                 Assert.Equal(new long[] { 0x815352, 0x814352 }, session.SentFrom(mark).Select(c => c.CommandId));
             }
@@ -241,14 +236,14 @@ namespace TorreVik.Eulear.Tests
             using (var session = new Session("ezairo-1.txt"))
             {
                 session.Run("ReadCalibrationAction");
-                SetAction(session, "VoicePromptsReadHeaderAction.EventName", "Program0");
+                session.SetAction("VoicePromptsReadHeaderAction.EventName", "Program0");
                 Assert.Throws<InvalidOperationException>(() => session.Run("VoicePromptsReadHeaderAction"));
 
                 // Eight events written of at most eight: a new event is refused, a written one may be rewritten.
                 session.Stand.Send(0x803352, new long[] { 0xFF, 8, 1036 });
-                SetAction(session, "VoicePromptsWriteAction.EventName", "Program7");
+                session.SetAction("VoicePromptsWriteAction.EventName", "Program7");
                 Assert.Throws<InvalidOperationException>(() => session.Run("VoicePromptsWriteAction"));
-                SetAction(session, "VoicePromptsWriteAction.EventName", "Program6");
+                session.SetAction("VoicePromptsWriteAction.EventName", "Program6");
                 session.Run("VoicePromptsWriteAction");
                 Assert.Equal(0x1ED, Words(session, 0x870352)[0]);
             }
@@ -331,7 +326,7 @@ namespace TorreVik.Eulear.Tests
                 Assert.Equal("6,12,18", session.Run("WdrcGetChannelOutputsAndGainsAction")["ChannelGains_dB"]);
                 Assert.Equal("26,32,38", session.Run("WdrcGetChannelInputsAnd2ccCouplerGainsAction")["Channel2ccCouplerGains_dB"]);
 
-                SetAction(session, "WdrcGetChannelGainsAction.ProgramIndexToUse", "8");
+                session.SetAction("WdrcGetChannelGainsAction.ProgramIndexToUse", "8");
                 Assert.Throws<ArgumentException>(() => session.Run("WdrcGetChannelGainsAction"));
             }
         }

@@ -46,6 +46,12 @@ namespace TorreVik.Eulear.Tests
             SerialisedPropertyItem.WriteValueToTarget(Device.Properties[path], value);
         }
 
+        /// <summary>Sets an action's argument; resize lets a collection change its length.</summary>
+        public void SetAction(string path, string value, bool resize = false)
+        {
+            SerialisedPropertyItem.WriteValueToTarget(Device.Actions[path], value, resize);
+        }
+
         /// <summary>The commands the device received from the given index on.</summary>
         public List<ReceivedCommand> SentFrom(int mark)
         {

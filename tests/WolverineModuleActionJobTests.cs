@@ -9,7 +9,8 @@ namespace TorreVik.Eulear.Tests
     /// <summary>
     /// Wolverine module actions (jobs 18, 21, 25, 30, 31, 32, 37, 38). Live readings and stored data are seeded
     /// in the stand-in as 20-bit words packed as the device sends them; calibration of wolverine-1.txt in bins
-    /// 0..2: output 115 dB, gain 15 dB, mic delay 20 (0.1 us).
+    /// 0..2: output -115 dB (DSP level in dB = dB SPL + output calibration, so full scale is 115 dB SPL), gain 15 dB,
+    /// mic delay 20 (0.1 us).
     /// </summary>
     public class WolverineModuleActionJobTests
     {
@@ -31,13 +32,14 @@ namespace TorreVik.Eulear.Tests
             s.Stand.Send(0x43FD, Pack20(4096, -4096, 8192)); // first live block: bins 0..2
             var expected = new Dictionary<string, (long Latch, string Item, string Bins)>
             {
-                ["CasReadAudibilityEstimatesAction"] = (0x440D, "AudibilityEstimates_dB", "-112,-118,-109"),
-                ["CasReadComfortEstimatesAction"] = (0x420D, "ComfortEstimates_dB", "-112,-118,-109"),
-                ["CasReadInstantaneousMagnitudesAction"] = (0x480D, "InstantaneousMagnitudes_dB", "-112,-118,-109"),
+                // 3.01 dB per 4096 minus output cal -115 dB: 3.01 + 115, -3.01 + 115, 6.02 + 115
+                ["CasReadAudibilityEstimatesAction"] = (0x440D, "AudibilityEstimates_dB", "118,112,121"),
+                ["CasReadComfortEstimatesAction"] = (0x420D, "ComfortEstimates_dB", "118,112,121"),
+                ["CasReadInstantaneousMagnitudesAction"] = (0x480D, "InstantaneousMagnitudes_dB", "118,112,121"),
                 ["CasReadMolGainsAction"] = (0x400D, "MolGains_dB", "6,-6,12"),
                 ["CasReadGainsAction"] = (0x460D, "Gains_dB", "-9,-21,-3"),
                 // magnitudes as above minus gains 0 - 15 dB (the gain half starts in a later block)
-                ["CasReadInstantaneousInputLevelsAction"] = (0x4A0D, "InstantaneousInputLevels_dB", "-97,-103,-94"),
+                ["CasReadInstantaneousInputLevelsAction"] = (0x4A0D, "InstantaneousInputLevels_dB", "133,127,136"),
             };
             foreach (var (action, (latch, item, bins)) in expected)
             {
@@ -56,11 +58,12 @@ namespace TorreVik.Eulear.Tests
             s.Run("ReadCalibrationAction");
             s.Stand.Send(0x43FD, Pack20(4096));
             s.Set("Programs.1.InputModule", "DdmModule");
-            SetAction(s, "CasReadGainsAction.ProgramIndexToGetInputModeDataFrom", "1");
-            SetAction(s, "CasReadInstantaneousInputLevelsAction.ProgramIndexToGetInputModeDataFrom", "1");
+            s.SetAction("CasReadGainsAction.ProgramIndexToGetInputModeDataFrom", "1");
+            s.SetAction("CasReadInstantaneousInputLevelsAction.ProgramIndexToGetInputModeDataFrom", "1");
             // DDM mic delay 20 at 16000 Hz = 0.032 samples: adjust 20 log10(1 / 0.032) = 30 dB
             Assert.StartsWith("-39,", s.Run("CasReadGainsAction")["Gains_dB"]);
-            Assert.StartsWith("-67,", s.Run("CasReadInstantaneousInputLevelsAction")["InstantaneousInputLevels_dB"]);
+            // input level: magnitude 3.01 + 115 = 118 minus gain (word 0) 0 - 15 - 30 = -45
+            Assert.StartsWith("163,", s.Run("CasReadInstantaneousInputLevelsAction")["InstantaneousInputLevels_dB"]);
         }
 
         [Fact]
@@ -78,17 +81,24 @@ namespace TorreVik.Eulear.Tests
         {
             using var s = new Session("wolverine-1.txt");
             s.Run("ReadCalibrationAction");
-            SetAction(s, "MtsStimulateAction.ReferenceTone_Hz", "2000");
-            SetAction(s, "MtsStimulateAction.Duration_ms", "5");
+            s.SetAction("MtsStimulateAction.ReferenceTone_Hz", "2000");
+            s.SetAction("MtsStimulateAction.Duration_ms", "5");
             var mark = s.Stand.Received.Count;
             s.Run("MtsStimulateAction");
             s.Run("MtsStopAction");
             var sent = s.SentFrom(mark);
             Assert.Equal(new long[] { 0xDF, 0x1A, 0x0A, 0xDF, 0xDF }, sent.Select(c => c.CommandId));
-            // start; tones f / 16000 * 128 = 16, 4, 12; level (80 dB + 115 dB cal: capped); 5 ms = 80 samples + 1024
-            Assert.Equal(Frame(1, 16, 4, 12, 0x7FFFF, 1104), sent[0].Words);
+            // start; tones f / 16000 * 128 = 16, 4, 12; level 80 dB with output cal -115 + 2 (bin 16) = -113 dB:
+            // 2^23 2^(((80 - 4.8 - 113) / 3.01 - 9 + 1) / 2) = 2^12.72 = 6751; 5 ms = 80 samples + 1024
+            Assert.Equal(Frame(1, 16, 4, 12, 6751, 1104), sent[0].Words);
             Assert.Equal(Frame(0), sent[3].Words);
             Assert.Equal(Frame(0), sent[4].Words);
+
+            // 6.02 dB more doubles the level word (6751.2 * 2 = 13502.4)
+            s.SetAction("MtsStimulateAction.Level_dB", "86.02");
+            mark = s.Stand.Received.Count;
+            s.Run("MtsStimulateAction");
+            Assert.Equal(Frame(1, 16, 4, 12, 13502, 1104), s.SentFrom(mark)[0].Words);
         }
 
         [Fact]
@@ -100,8 +110,8 @@ namespace TorreVik.Eulear.Tests
             Assert.Equal("-12 2 6 -24 4 1 15 1321", string.Join(" ", new[] { "CurrentVolume_dB", "VolumeStepSize_dB", "MaxVolume_dB",
                 "MinVolume_dB", "TotalNumberOfPrograms", "CurrentProgramIndex", "ValidProgramsMask", "BatteryLevel_mV" }.Select(k => state[k])));
 
-            SetAction(s, "RemoteControlSetProgramAndVolumeStepAction.ProgramIndexToSet", "2");
-            SetAction(s, "RemoteControlSetProgramAndVolumeStepAction.VolumeStepToSet_dB", "-3");
+            s.SetAction("RemoteControlSetProgramAndVolumeStepAction.ProgramIndexToSet", "2");
+            s.SetAction("RemoteControlSetProgramAndVolumeStepAction.VolumeStepToSet_dB", "-3");
             var mark = s.Stand.Received.Count;
             s.Run("RemoteControlSetProgramAndVolumeStepAction");
             var sent = Assert.Single(s.SentFrom(mark));
@@ -121,6 +131,7 @@ namespace TorreVik.Eulear.Tests
 
             const string program1 = "GlobalModules.TuneAlertsModule.Program1.";
             s.Set(program1 + "CustomId", "5");
+            s.Set(program1 + "Notes.0.Level_dB", "76.02");
             s.Set(program1 + "Notes.0.Frequency_Hz", "4000");
             s.Set(program1 + "Notes.0.Duration_ms", "100");
             foreach (var item in new[] { "Level_dB", "Frequency_Hz", "Duration_ms" })
@@ -128,16 +139,17 @@ namespace TorreVik.Eulear.Tests
                 s.Set(program1 + "Notes.1." + item, "0");
                 s.Set(program1 + "Notes.2." + item, "0");
             }
-            SetAction(s, "TuneAlertsWriteAction.EventName", "Program1");
-            SetAction(s, "TuneAlertsPlayAction.EventName", "LowBatteryWarning");
+            s.SetAction("TuneAlertsWriteAction.EventName", "Program1");
+            s.SetAction("TuneAlertsPlayAction.EventName", "LowBatteryWarning");
             var mark = s.Stand.Received.Count;
             s.Run("TuneAlertsWriteAction");
             s.Run("TuneAlertsPlayAction");
             var sent = s.SentFrom(mark);
             // event 1 at 0x52F | 1 << 11; header + 10 notes of 3 words in batches of 11 after the batch index
             Assert.Equal(new long[] { 0xD2F, 0xD2F, 0xD2F, 0x252F }, sent.Select(c => c.CommandId));
-            // level 70 dB + 115 dB cal: capped; coefficient -2^17 (2 - 2 cos(pi / 2)) = 0xC0000; 100 ms = 1600 samples
-            Assert.Equal(Frame(0, 0x51, 0x7FFFF, 0xC0000, 1600), sent[0].Words);
+            // level 76.02 dB with output cal -115 + 3 (bin 32) = -112 dB: 2^19 2^(((76.02 - 112) / 3.01 - 9 + 1) / 2) = 520
+            // (the default 70 dB gives 260); coefficient -2^17 (2 - 2 cos(pi / 2)) = 0xC0000; 100 ms = 1600 samples
+            Assert.Equal(Frame(0, 0x51, 520, 0xC0000, 1600), sent[0].Words);
             Assert.Equal(Frame(2), sent[2].Words);
             Assert.Equal(Frame(0xFFFFF), sent[3].Words);
         }
@@ -167,10 +179,10 @@ namespace TorreVik.Eulear.Tests
 
             s.Set("VoicePromptsModule.Program1.Volume_dB", "-4");
             s.Set("VoicePromptsModule.Program1.CustomId", "9");
-            SetAction(s, "VoicePromptsWriteAction.EventName", "Program1");
+            s.SetAction("VoicePromptsWriteAction.EventName", "Program1");
             SerialisedPropertyItem.WriteValueToTarget(s.Device.Actions["VoicePromptsWriteAction.VoicePromptSamples"],
                 string.Join(",", Enumerable.Range(1, 45).Select(i => i % 16)), true);
-            SetAction(s, "VoicePromptsPlayAction.EventName", "Program1");
+            s.SetAction("VoicePromptsPlayAction.EventName", "Program1");
             var mark = s.Stand.Received.Count;
             s.Run("VoicePromptsWriteAction");
             s.Run("VoicePromptsPlayAction");
@@ -201,7 +213,7 @@ namespace TorreVik.Eulear.Tests
                 Assert.Equal("Boolean.False 0", s["VoicePromptsModule.LowBatteryWarning.Enabled"].ValueAsString() + " "
                     + s["VoicePromptsModule.LowBatteryWarning.Volume_dB"].ValueAsString());
 
-                SetAction(s, "TuneAlertsPlayAction.EventName", "Volume"); // version 1.1: event 8
+                s.SetAction("TuneAlertsPlayAction.EventName", "Volume"); // version 1.1: event 8
                 var mark = s.Stand.Received.Count;
                 s.Run("TuneAlertsPlayAction");
                 Assert.Equal(0x452F, Assert.Single(s.SentFrom(mark)).CommandId);
@@ -209,8 +221,8 @@ namespace TorreVik.Eulear.Tests
             using (var s = new Session("wolverine-1.txt"))
             {
                 // version 2.2 has VolumeUp/Down/Min/Max instead of Volume
-                Assert.Throws<InvalidOperationException>(() => SetAction(s, "TuneAlertsPlayAction.EventName", "Volume"));
-                SetAction(s, "TuneAlertsPlayAction.EventName", "VolumeMax");
+                Assert.Throws<InvalidOperationException>(() => s.SetAction("TuneAlertsPlayAction.EventName", "Volume"));
+                s.SetAction("TuneAlertsPlayAction.EventName", "VolumeMax");
                 var mark = s.Stand.Received.Count;
                 s.Run("TuneAlertsPlayAction");
                 Assert.Equal(0x5D2F, Assert.Single(s.SentFrom(mark)).CommandId);
@@ -222,7 +234,7 @@ namespace TorreVik.Eulear.Tests
         {
             using var s = new Session("wolverine-1.txt");
             s.Run("ReadCalibrationAction");
-            SetAction(s, "MtsStimulateAction.ThirdTone_Hz", "8001"); // above Nyquist
+            s.SetAction("MtsStimulateAction.ThirdTone_Hz", "8001"); // above Nyquist
             var mark = s.Stand.Received.Count;
             Assert.Throws<ArgumentException>(() => s.Run("MtsStimulateAction"));
             Assert.Empty(s.SentFrom(mark));
@@ -232,9 +244,6 @@ namespace TorreVik.Eulear.Tests
             Assert.Equal("Boolean.False 0", s["LoggingModules.UsageLoggingModule.Enabled"].ValueAsString() + " "
                 + s["LoggingModules.UsageLoggingModule.TotalTime_mins"].ValueAsString());
         }
-
-        private static void SetAction(Session session, string path, string value) =>
-            SerialisedPropertyItem.WriteValueToTarget(session.Device.Actions[path], value);
 
         /// <summary>20-bit words as bytes, one little-endian bit stream (two words in five bytes).</summary>
         private static long[] Pack20(params long[] words)

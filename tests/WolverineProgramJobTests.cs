@@ -69,11 +69,6 @@ namespace TorreVik.Eulear.Tests
             }).ToArray(), new long[] { 0x18C, 0x6F, 0x9F, 0x5F, 0xAF, 0xFF, 0x11F }),
         };
 
-        private static void SetAction(Session session, string path, string value)
-        {
-            SerialisedPropertyItem.WriteValueToTarget(session.Device.Actions[path], value);
-        }
-
         /// <summary>Writes the program with the settings; returns the commands the device received.</summary>
         private static List<ReceivedCommand> WriteProgram(Session session, int program, IEnumerable<string> settings)
         {
@@ -84,7 +79,7 @@ namespace TorreVik.Eulear.Tests
                 session.Set($"Programs.{program}.{setting.Substring(0, equals)}", setting.Substring(equals + 1));
             }
             var mark = session.Stand.Received.Count;
-            SetAction(session, "WriteProgramAction.ProgramIndexToWrite", program.ToString());
+            session.SetAction("WriteProgramAction.ProgramIndexToWrite", program.ToString());
             session.Run("WriteProgramAction");
             return session.SentFrom(mark);
         }
@@ -130,7 +125,7 @@ namespace TorreVik.Eulear.Tests
                 reader.Stand.Send(command.CommandId + 0x10, command.Words);
             }
             reader.Run("ReadCalibrationAction");
-            SetAction(reader, "ReadProgramAction.ProgramIndexToRead", "1");
+            reader.SetAction("ReadProgramAction.ProgramIndexToRead", "1");
             reader.Run("ReadProgramAction");
             Assert.All(settings.Select(s => "Programs.1." + s.Substring(0, s.IndexOf('='))),
                 path => Assert.Equal(writer[path].ValueAsString(), reader[path].ValueAsString()));
@@ -144,7 +139,7 @@ namespace TorreVik.Eulear.Tests
             session.Run("ReadCalibrationAction");
             Assert.Equal("Boolean.False", session.Run("GetIsWriteProgramRestrictedAction")["IsWriteProgramRestricted"]);
             session.Set("Programs.StartupDelay_s", "4");
-            SetAction(session, "WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "2");
+            session.SetAction("WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "2");
             var mark = session.Stand.Received.Count;
             session.Run("WriteProgramAndStartupDelayAction");
             var sent = session.SentFrom(mark);
@@ -192,14 +187,14 @@ namespace TorreVik.Eulear.Tests
             using var session = new Session("wolverine-3.txt");
             session.Run("ReadCalibrationAction");
             session.Set("Programs.4.IssModule.Enabled", "Boolean.True");
-            SetAction(session, "WriteProgramToRamAction.ProgramIndexToWrite", "4");
+            session.SetAction("WriteProgramToRamAction.ProgramIndexToWrite", "4");
             var mark = session.Stand.Received.Count;
             session.Run("WriteProgramToRamAction");
             var sent = session.SentFrom(mark);
             Assert.Equal(1, Words20(sent.Single(c => c.CommandId == 0xFF).Words)[0]);
             Assert.DoesNotContain(sent, c => (c.CommandId & 0xFF) == 0x1C || (c.CommandId & 0xFF) == 0x0C);
 
-            SetAction(session, "WriteProgramToRamAction.ProgramIndexToWrite", "6");
+            session.SetAction("WriteProgramToRamAction.ProgramIndexToWrite", "6");
             Assert.Throws<ArgumentException>(() => session.Run("WriteProgramToRamAction"));
         }
 
@@ -211,13 +206,13 @@ namespace TorreVik.Eulear.Tests
             using (var session = new Session("wolverine-1.txt"))
             {
                 session.Run("ReadCalibrationAction");
-                SetAction(session, "ReadProgramAndPopulateProgramRamHistoryAction.ProgramIndexToRead", "0");
+                session.SetAction("ReadProgramAndPopulateProgramRamHistoryAction.ProgramIndexToRead", "0");
                 var mark = session.Stand.Received.Count;
                 session.Run("ReadProgramAndPopulateProgramRamHistoryAction");
                 Assert.Equal(new long[] { 0x7C, 0x15C, 0x12C, 0x22C, 0x32C, 0x42C, 0x52C }, session.SentFrom(mark).Select(c => c.CommandId));
                 Assert.Equal("Boolean.True", session["Programs.0.ProgramEnabled"].ValueAsString());
 
-                SetAction(session, "WriteProgramToRamAction.ProgramIndexToWrite", "0");
+                session.SetAction("WriteProgramToRamAction.ProgramIndexToWrite", "0");
                 mark = session.Stand.Received.Count;
                 session.Run("WriteProgramToRamAction");
                 Assert.Empty(session.SentFrom(mark));
