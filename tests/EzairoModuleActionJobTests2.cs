@@ -360,28 +360,18 @@ namespace TorreVik.Eulear.Tests
         [Fact]
         public void WnrAdvancedSetValuesToPresetSetsOneProgram()
         {
-            var stand = SimulatedDevice.Load(Path.Combine(AppContext.BaseDirectory, "devices", "ezairo-1.txt"));
-            var createParams = Program.Connect("ezairo", stand);
-            createParams.CommsUnlockKey = Session.Key;
-            createParams.Options.Add("WnrAdvanced");
-            var eulear = new EulearApi.Eulear();
-            var device = eulear.CreateDevice(createParams);
-            try
+            using (var session = new Session("ezairo-1.txt", "ezairo", Session.Key, "WnrAdvanced"))
             {
-                SerialisedPropertyItem.WriteValueToTarget(device.Actions["WnrAdvancedSetValuesToPresetAction.SuppressionStrength"], "WnrSuppressionStrength.VeryStrong");
-                SerialisedPropertyItem.WriteValueToTarget(device.Actions["WnrAdvancedSetValuesToPresetAction.ProgramIndexToSet"], "1");
-                eulear.ExecuteAction("WnrAdvancedSetValuesToPresetAction", device);
+                session.SetAction("WnrAdvancedSetValuesToPresetAction.SuppressionStrength", "WnrSuppressionStrength.VeryStrong");
+                session.SetAction("WnrAdvancedSetValuesToPresetAction.ProgramIndexToSet", "1");
+                session.Run("WnrAdvancedSetValuesToPresetAction");
                 // 2000 Hz over 125 Hz bins; ratios 6.0 and 2.5; thresholds 60 and knee points 50 dB SPL.
-                var module = device.Properties["Programs.1.WnrAdvancedModule"];
+                var module = session["Programs.1.WnrAdvancedModule"];
                 Assert.Equal(new[] { 16m, 6.0m, 2.5m, 60m, 50m }, new[] { "NumberOfLowFrequencySuppressionBins", "LowFrequencyCompressionRatio", "HighFrequencyCompressionRatio", "SingleMicDetectionThresholds_dBSPL.7", "CompressionKneePoints_dBSPL.63" }.Select(p => module[p].GetDecimal()));
-                Assert.Equal(60m, device.Properties["Programs.0.WnrAdvancedModule.CompressionKneePoints_dBSPL.0"].GetDecimal());
+                Assert.Equal(60m, session["Programs.0.WnrAdvancedModule.CompressionKneePoints_dBSPL.0"].GetDecimal());
 
-                SerialisedPropertyItem.WriteValueToTarget(device.Actions["WnrAdvancedSetValuesToPresetAction.ProgramIndexToSet"], "8");
-                Assert.Throws<InvalidOperationException>(() => eulear.ExecuteAction("WnrAdvancedSetValuesToPresetAction", device));
-            }
-            finally
-            {
-                eulear.CloseDevice(device);
+                session.SetAction("WnrAdvancedSetValuesToPresetAction.ProgramIndexToSet", "8");
+                Assert.Throws<InvalidOperationException>(() => session.Run("WnrAdvancedSetValuesToPresetAction"));
             }
         }
     }

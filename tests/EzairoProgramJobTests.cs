@@ -112,7 +112,7 @@ namespace TorreVik.Eulear.Tests
             Assert.Equal("Boolean.False", session.Run("GetIsWriteProgramRestrictedAction")["IsWriteProgramRestricted"]);
             session.Set("Programs.StartupDelay_s", "3.5");
             session.Set("Programs.4.ProgramConfigModule.VolumeMin_dB", "-12");
-            SetAction(session.Device, "WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "4");
+            session.SetAction("WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "4");
             var mark = session.Stand.Received.Count;
             session.Run("WriteProgramAndStartupDelayAction");
             var sent = session.SentFrom(mark);
@@ -124,7 +124,7 @@ namespace TorreVik.Eulear.Tests
 
             // To RAM only: the module words, no fitting table and no save.
             session.Set("Programs.4.ProgramConfigModule.VolumeMax_dB", "6");
-            SetAction(session.Device, "WriteProgramToRamAction.ProgramIndexToWrite", "4");
+            session.SetAction("WriteProgramToRamAction.ProgramIndexToWrite", "4");
             mark = session.Stand.Received.Count;
             session.Run("WriteProgramToRamAction");
             sent = session.SentFrom(mark);
@@ -140,7 +140,7 @@ namespace TorreVik.Eulear.Tests
             session.Set("Programs.0.IssModule.Enabled", "Boolean.True");
             session.Set("Programs.0.WdrcModule.NumberOfActiveChannels", "2");
             session.Set("Programs.0.InputModule", "DdmModule");
-            SetAction(session.Device, "ReadProgramAction.ProgramIndexToRead", "0");
+            session.SetAction("ReadProgramAction.ProgramIndexToRead", "0");
             var mark = session.Stand.Received.Count;
             session.Run("ReadProgramAction");
 
@@ -189,12 +189,12 @@ namespace TorreVik.Eulear.Tests
         {
             var options = option == "" ? new string[0] : new[] { option };
             List<ReceivedCommand> defaults;
-            using (var plain = new Aid(file, options))
+            using (var plain = new Session(file, "ezairo", Session.Key, options))
             {
                 defaults = WriteProgram1(plain);
             }
 
-            using var writer = new Aid(file, options);
+            using var writer = new Session(file, "ezairo", Session.Key, options);
             writer.Set("Programs.1.InputModule", input);
             var dualMic = input == "DualMicModule" || input == "DdmModule" ? new[] { "WnrModule.DualMicModeEnabled=Boolean.True", "WnrAdvancedModule.DualMicModeEnabled=Boolean.True" } : new string[0];
             foreach (var setting in Settings.Concat(extra).Concat(dualMic))
@@ -207,7 +207,7 @@ namespace TorreVik.Eulear.Tests
             var modules = SubmitCommands.Keys.Where(m => writer.Device.Properties["Programs.1." + m] != PropertyItem.Null && !Unselected(m + ".", input)).ToList();
             Assert.Equal(new string[0], modules.Where(m => string.Join(" ", Words(sent, SubmitCommands[m])) == string.Join(" ", Words(defaults, SubmitCommands[m]))));
 
-            using var reader = new Aid(file, options);
+            using var reader = new Session(file, "ezairo", Session.Key, options);
             foreach (var command in sent.Where(c => (c.CommandId & 0xFF0FFF) == 0x800001))
             {
                 reader.Stand.Send(command.CommandId | 0x10, command.Words);
@@ -219,7 +219,7 @@ namespace TorreVik.Eulear.Tests
                 reader.Stand.Send(wdrcReadIds[(command.CommandId >> 12) & 0x3F] | (command.CommandId & 0xFC0000), command.Words);
             }
             reader.Run("ReadCalibrationAction");
-            SetAction(reader.Device, "ReadProgramAction.ProgramIndexToRead", "1");
+            reader.SetAction("ReadProgramAction.ProgramIndexToRead", "1");
             reader.Run("ReadProgramAction");
             var read = ProgramValues(reader.Device, input);
             var lost = written.Where(kv => read[kv.Key] != kv.Value).Select(kv => $"{kv.Key}: wrote {kv.Value}, read {read[kv.Key]}").ToList();
@@ -233,7 +233,7 @@ namespace TorreVik.Eulear.Tests
             {
                 open.Run("ReadCalibrationAction");
                 Assert.Equal("Boolean.False", open.Run("GetIsWriteProgramRestrictedAction")["IsWriteProgramRestricted"]);
-                SetAction(open.Device, "WriteProgramAction.ProgramIndexToWrite", "2");
+                open.SetAction("WriteProgramAction.ProgramIndexToWrite", "2");
                 var mark = open.Stand.Received.Count;
                 open.Run("WriteProgramAction");
                 Assert.DoesNotContain(open.SentFrom(mark), c => c.CommandId == 0x802031 || c.CommandId == 0x800011);
@@ -243,7 +243,7 @@ namespace TorreVik.Eulear.Tests
             restricted.Run("ReadCalibrationAction");
             Assert.Equal("Boolean.True", restricted.Run("GetIsWriteProgramRestrictedAction")["IsWriteProgramRestricted"]);
             restricted.Set("Programs.2.IssModule.Enabled", "Boolean.True");
-            SetAction(restricted.Device, "WriteProgramAction.ProgramIndexToWrite", "2");
+            restricted.SetAction("WriteProgramAction.ProgramIndexToWrite", "2");
             var start = restricted.Stand.Received.Count;
             restricted.Run("WriteProgramAction");
             var ids = restricted.SentFrom(start).Select(c => c.CommandId).ToList();
@@ -252,7 +252,7 @@ namespace TorreVik.Eulear.Tests
 
             // Programs 4 to 7 cleared on the device.
             restricted.Stand.Send(0x800071, new long[] { 0x0F, 0xFFFFFF, 0 });
-            SetAction(restricted.Device, "WriteProgramAction.ProgramIndexToWrite", "5");
+            restricted.SetAction("WriteProgramAction.ProgramIndexToWrite", "5");
             start = restricted.Stand.Received.Count;
             Assert.Throws<InvalidOperationException>(() => restricted.Run("WriteProgramAction"));
             Assert.DoesNotContain(restricted.SentFrom(start), c => c.CommandId == 0x805031 || c.CommandId == 0x800001 || c.CommandId == 0x805021);
@@ -265,20 +265,20 @@ namespace TorreVik.Eulear.Tests
             using var session = new Session("ezairo-1.txt");
             session.Run("ReadCalibrationAction");
             session.Set("Programs.2.ProgramEnabled", "Boolean.False");
-            SetAction(session.Device, "WriteProgramAction.ProgramIndexToWrite", "2");
+            session.SetAction("WriteProgramAction.ProgramIndexToWrite", "2");
             var mark = session.Stand.Received.Count;
             session.Run("WriteProgramAction");
             Assert.Equal(new long[] { 0x812021 }, session.SentFrom(mark).Select(c => c.CommandId));
 
             session.Set("Programs.AutoSwitchProgramIndex", "3");
             session.Set("Programs.AutoSwitchProgramIsHidden", "Boolean.True");
-            SetAction(session.Device, "WriteProgramAction.ProgramIndexToWrite", "3");
+            session.SetAction("WriteProgramAction.ProgramIndexToWrite", "3");
             mark = session.Stand.Received.Count;
             session.Run("WriteProgramAction");
             Assert.Equal(0x833021, session.SentFrom(mark).Last().CommandId);
 
             session.Set("Programs.AutoSwitchProgramIndex", "2");
-            SetAction(session.Device, "WriteProgramAction.ProgramIndexToWrite", "2");
+            session.SetAction("WriteProgramAction.ProgramIndexToWrite", "2");
             mark = session.Stand.Received.Count;
             Assert.Throws<InvalidOperationException>(() => session.Run("WriteProgramAction"));
             Assert.Empty(session.SentFrom(mark));
@@ -289,12 +289,12 @@ namespace TorreVik.Eulear.Tests
         {
             using var session = new Session("ezairo-1.txt");
             session.Run("ReadCalibrationAction");
-            SetAction(session.Device, "WriteProgramAction.ProgramIndexToWrite", "8");
+            session.SetAction("WriteProgramAction.ProgramIndexToWrite", "8");
             var mark = session.Stand.Received.Count;
             Assert.Throws<ArgumentException>(() => session.Run("WriteProgramAction"));
 
             session.Set("Programs.StartupDelay_s", "1000");
-            SetAction(session.Device, "WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "1");
+            session.SetAction("WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "1");
             Assert.Throws<InvalidOperationException>(() => session.Run("WriteProgramAndStartupDelayAction"));
             Assert.Empty(session.SentFrom(mark));
         }
@@ -304,10 +304,10 @@ namespace TorreVik.Eulear.Tests
         {
             using var session = new Session("ezairo-5.txt");
             session.Run("ReadCalibrationAction");
-            SetAction(session.Device, "ReadProgramAndPopulateProgramRamHistoryAction.ProgramIndexToRead", "0");
+            session.SetAction("ReadProgramAndPopulateProgramRamHistoryAction.ProgramIndexToRead", "0");
             session.Run("ReadProgramAndPopulateProgramRamHistoryAction");
             session.Set("Programs.0.AgcoModule.Enabled", "Boolean.True");
-            SetAction(session.Device, "WriteProgramAction.ProgramIndexToWrite", "0");
+            session.SetAction("WriteProgramAction.ProgramIndexToWrite", "0");
             var mark = session.Stand.Received.Count;
             session.Run("WriteProgramAction");
             Assert.Equal(new long[] { 0x800382 }, session.SentFrom(mark).Select(c => c.CommandId).Where(id => (id & 0xFF0FFF) != 0x800001 && id != 0x800021));
@@ -319,7 +319,7 @@ namespace TorreVik.Eulear.Tests
             using var session = new Session("ezairo-2.txt");
             session.Run("ReadCalibrationAction");
             session.Set("Programs.1.InputModule", "DdmModule");
-            SetAction(session.Device, "WriteProgramToRamAction.ProgramIndexToWrite", "1");
+            session.SetAction("WriteProgramToRamAction.ProgramIndexToWrite", "1");
             long OmniThresholdWord(string threshold)
             {
                 session.Set("Programs.1.DdmModule.OmniThreshold_dBSPL", threshold);
@@ -331,16 +331,16 @@ namespace TorreVik.Eulear.Tests
             Assert.InRange(OmniThresholdWord("80") - OmniThresholdWord("50"), 653182, 653184);
         }
 
-        private static List<ReceivedCommand> WriteProgram1(Aid aid)
+        private static List<ReceivedCommand> WriteProgram1(Session aid)
         {
             aid.Run("ReadCalibrationAction");
-            SetAction(aid.Device, "WriteProgramAction.ProgramIndexToWrite", "1");
+            aid.SetAction("WriteProgramAction.ProgramIndexToWrite", "1");
             var mark = aid.Stand.Received.Count;
             aid.Run("WriteProgramAction");
             return aid.Stand.Received.Skip(mark).ToList();
         }
 
-        private static void Apply(Aid aid, string setting, string input)
+        private static void Apply(Session aid, string setting, string input)
         {
             var path = "Programs.1." + setting.Substring(0, setting.IndexOf('=')).TrimEnd('+');
             path = path.Replace("CAS.", aid.Device.Properties["Programs.1.AdroModule"] != PropertyItem.Null ? "AdroModule." : "Amplifier3Module.");
@@ -368,39 +368,9 @@ namespace TorreVik.Eulear.Tests
                     m => decimal.Parse(m.Value, CultureInfo.InvariantCulture).ToString("0.##########", CultureInfo.InvariantCulture)));
         }
 
-        private static void SetAction(Device device, string path, string value)
-        {
-            SerialisedPropertyItem.WriteValueToTarget(device.Actions[path], value);
-        }
-
         private static IReadOnlyList<long> Words(IEnumerable<ReceivedCommand> sent, long commandId)
         {
             return sent.Last(c => c.CommandId == commandId).Words;
-        }
-
-        /// <summary>A session opened as Session opens it, with creation options (WnrAdvanced).</summary>
-        private sealed class Aid : IDisposable
-        {
-            public Aid(string file, string[] options)
-            {
-                Stand = SimulatedDevice.Load(Path.Combine(AppContext.BaseDirectory, "devices", file));
-                var createParams = Example.Program.Connect("ezairo", Stand);
-                createParams.CommsUnlockKey = Session.Key;
-                createParams.Options.AddRange(options);
-                Device = Eulear.CreateDevice(createParams);
-            }
-
-            public EulearApi.Eulear Eulear { get; } = new EulearApi.Eulear();
-
-            public Device Device { get; }
-
-            public SimulatedDevice Stand { get; }
-
-            public void Run(string action) => Eulear.ExecuteAction(action, Device).ToList();
-
-            public void Set(string path, string value) => SerialisedPropertyItem.WriteValueToTarget(Device.Properties[path], value);
-
-            public void Dispose() => Eulear.CloseDevice(Device);
         }
     }
 }

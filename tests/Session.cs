@@ -17,11 +17,12 @@ namespace TorreVik.Eulear.Tests
     {
         public const long Key = 1;
 
-        public Session(string deviceFile, string connection = null, long key = Key)
+        public Session(string deviceFile, string connection = null, long key = Key, params string[] options)
         {
             Stand = SimulatedDevice.Load(Path.Combine(AppContext.BaseDirectory, "devices", deviceFile));
             var createParams = Program.Connect(connection ?? (deviceFile.StartsWith("ezairo") ? "ezairo" : "wolverine-sda"), Stand);
             createParams.CommsUnlockKey = key;
+            createParams.Options.AddRange(options);
             Device = Eulear.CreateDevice(createParams);
         }
 
