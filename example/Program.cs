@@ -69,22 +69,37 @@ namespace TorreVik.Eulear.Example
         /// </summary>
         public static EulearCreateDeviceParams Connect(string connection, SimulatedDevice device)
         {
+            return Connect(connection, device, out _);
+        }
+
+        /// <summary>
+        /// Wraps the stand-in device in the named connection; isOpen tells whether its stand-in link is open.
+        /// </summary>
+        public static EulearCreateDeviceParams Connect(string connection, SimulatedDevice device, out Func<bool> isOpen)
+        {
             switch (connection)
             {
                 case "ezairo":
-                    return Params(new EzairoConnection(new SimulatedEzairoTransport(device)), HearingAidPlatform.Ezairo);
+                    var frames = new SimulatedEzairoTransport(device);
+                    isOpen = () => frames.IsOpen;
+                    return Params(new EzairoConnection(frames), HearingAidPlatform.Ezairo);
                 case "ezairo-packets":
                     // The stand-in answers at once, so the waits are short.
-                    var packetConnection = new EzairoServerPacketConnection(new SimulatedServerPacketTransport(device));
+                    var packets = new SimulatedServerPacketTransport(device);
+                    isOpen = () => packets.IsOpen;
+                    var packetConnection = new EzairoServerPacketConnection(packets);
                     packetConnection.Timings = new EzairoServerPacketTimings(TimeSpan.FromSeconds(2), TimeSpan.FromMilliseconds(300),
                         TimeSpan.FromMilliseconds(300), TimeSpan.FromMilliseconds(1), TimeSpan.FromMilliseconds(1));
                     return Params(packetConnection, HearingAidPlatform.Ezairo);
                 case "wolverine-sda":
-                    return Params(new WolverineConnection(new SimulatedWolverineTransport(device, WolverineWire.Sda), new WolverineProtocolSda()), HearingAidPlatform.Wolverine);
                 case "wolverine-i2c":
-                    return Params(new WolverineConnection(new SimulatedWolverineTransport(device, WolverineWire.I2C), new WolverineProtocolI2C()), HearingAidPlatform.Wolverine);
                 case "voyageur":
-                    return Params(new VoyageurConnection(new SimulatedWolverineTransport(device, WolverineWire.Voyageur)), HearingAidPlatform.Voyageur);
+                    var wire = connection == "wolverine-sda" ? WolverineWire.Sda : connection == "wolverine-i2c" ? WolverineWire.I2C : WolverineWire.Voyageur;
+                    var bytes = new SimulatedWolverineTransport(device, wire);
+                    isOpen = () => bytes.IsOpen;
+                    return wire == WolverineWire.Voyageur
+                        ? Params(new VoyageurConnection(bytes), HearingAidPlatform.Voyageur)
+                        : Params(new WolverineConnection(bytes, wire == WolverineWire.Sda ? new WolverineProtocolSda() : new WolverineProtocolI2C()), HearingAidPlatform.Wolverine);
                 default:
                     throw new ArgumentException($"Unknown connection '{connection}'");
             }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using DORRAVEL.Eulear.PropertyItems;
 using TorreVik.Eulear.EulearApi;
-using TorreVik.Eulear.EulearApi.Ezairo;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.Stubs;
 using Xunit;
@@ -15,38 +14,14 @@ namespace TorreVik.Eulear.Tests
     public class SessionJobTests
     {
         /// <summary>
-        /// The named connection over a stand-in device, joined as example/Program.cs joins it, keeping
-        /// the stand-in transport so a test can see whether the link is open.
+        /// The named connection over a stand-in device, joined by example/Program.cs, with the key the
+        /// device files want and whether the stand-in link is open.
         /// </summary>
         private static EulearCreateDeviceParams Join(string connection, SimulatedDevice stand, out Func<bool> isOpen)
         {
-            Connection link;
-            switch (connection)
-            {
-                case "ezairo":
-                    var frames = new SimulatedEzairoTransport(stand);
-                    (link, isOpen) = (new EzairoConnection(frames), () => frames.IsOpen);
-                    break;
-                case "ezairo-packets":
-                    var packets = new SimulatedServerPacketTransport(stand);
-                    link = new EzairoServerPacketConnection(packets)
-                    {
-                        Timings = new EzairoServerPacketTimings(TimeSpan.FromSeconds(2), TimeSpan.FromMilliseconds(300),
-                            TimeSpan.FromMilliseconds(300), TimeSpan.FromMilliseconds(1), TimeSpan.FromMilliseconds(1))
-                    };
-                    isOpen = () => packets.IsOpen;
-                    break;
-                default:
-                    var wire = connection == "wolverine-i2c" ? WolverineWire.I2C : connection == "voyageur" ? WolverineWire.Voyageur : WolverineWire.Sda;
-                    var bytes = new SimulatedWolverineTransport(stand, wire);
-                    link = wire == WolverineWire.Voyageur ? new VoyageurConnection(bytes)
-                        : new WolverineConnection(bytes, wire == WolverineWire.I2C ? new WolverineProtocolI2C() : new WolverineProtocolSda());
-                    isOpen = () => bytes.IsOpen;
-                    break;
-            }
-            var platform = connection.StartsWith("ezairo") ? HearingAidPlatform.Ezairo
-                : connection == "voyageur" ? HearingAidPlatform.Voyageur : HearingAidPlatform.Wolverine;
-            return new EulearCreateDeviceParams { Connection = link, HearingAidPlatform = platform, CommsUnlockKey = Session.Key };
+            var createParams = Example.Program.Connect(connection, stand, out isOpen);
+            createParams.CommsUnlockKey = Session.Key;
+            return createParams;
         }
 
         private static SimulatedDevice Stand(string file) =>
