@@ -110,7 +110,7 @@ namespace TorreVik.Eulear.Example
             return new EulearCreateDeviceParams { Connection = connection, HearingAidPlatform = platform };
         }
 
-        private static void Run(EulearApi.Eulear eulear, Device device, IList<string> arguments, long? liveProgram)
+        public static void Run(EulearApi.Eulear eulear, Device device, IList<string> arguments, long? liveProgram)
         {
             var queue = new List<SerialisedAction>();
             if (!arguments.Any(a => !a.Contains('=')))
@@ -141,7 +141,7 @@ namespace TorreVik.Eulear.Example
                 }
                 SerialisedPropertyItem.WriteValueToTarget(target, argument.Substring(equals + 1), root == device.Actions);
                 var write = root == device.Properties ? SerialisedAction.GetWriteActionForIdentifier(path.Substring(path.IndexOf('.') + 1)) : null;
-                if (liveProgram.HasValue && write != null && !queue.Contains(write))
+                if (liveProgram.HasValue && write != null && !queue.Any(q => q.Identifier == write.Identifier && q.Properties.SequenceEqual(write.Properties)))
                 {
                     queue.Add(write);
                 }

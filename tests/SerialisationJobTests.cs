@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DORRAVEL.Eulear.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems;
+using TorreVik.Eulear.Example;
 using Xunit;
 
 namespace TorreVik.Eulear.Tests
@@ -113,6 +114,13 @@ namespace TorreVik.Eulear.Tests
                 Assert.Equal(0x800292, sent[sent.Count - 2].CommandId);
                 Assert.Equal(1, sent[sent.Count - 2].Words[0]);
                 Assert.Equal(0x800091, sent[sent.Count - 1].CommandId);
+
+                // The example queues a program write after the startup-delay write that has no program index.
+                mark = session.Stand.Received.Count;
+                Program.Run(session.Eulear, session.Device, new List<string> { "properties.Programs.StartupDelay_s=3", "properties.Programs.1.IssModule.Enabled=Boolean.True" }, 1);
+                sent = session.SentFrom(mark);
+                Assert.Contains(sent, c => c.CommandId == 0x8001B2 && c.Words[0] == 1);
+                Assert.Contains(sent, c => c.CommandId == 0x801021);
             }
         }
 
