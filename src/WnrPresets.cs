@@ -11,12 +11,6 @@ namespace TorreVik.Eulear.EulearApi
     /// </summary>
     internal static class WnrPresets
     {
-        /// <summary>
-        /// One threshold per low bin from bin 0; 8 fits one 12-word Wolverine command and the
-        /// smallest (16) bin count.
-        /// </summary>
-        private const int NumberOfSingleMicDetectionThresholds = 8;
-
         private static readonly decimal[] LowFrequencySuppressionUpperFrequenciesHz = { 500m, 750m, 1000m, 1500m, 2000m };
         private static readonly decimal[] LowFrequencyCompressionRatios = { 1.5m, 2.0m, 3.0m, 4.0m, 6.0m };
         private static readonly decimal[] HighFrequencyCompressionRatios = { 1.0m, 1.2m, 1.5m, 2.0m, 2.5m };
@@ -26,8 +20,11 @@ namespace TorreVik.Eulear.EulearApi
         /// <summary>
         /// The suppressed bins are those lying wholly below the strength's upper frequency, with
         /// a bin width of (sampleRate / 2) / numberOfFftBins, kept within 1 to numberOfFftBins - 1.
-        /// There is one knee point per FFT bin. Ratios have one decimal place and levels fit 7
-        /// bits, so the presets survive the record data round trip.
+        /// There is one knee point per FFT bin, and one single-mic threshold per low bin from bin 0:
+        /// numberOfFftBins × 3 / 32 of them (at least one), the count that the Ezairo WNR record
+        /// sizes hold for 32, 64 and 128 bins; 12 at 128 bins fill one 12-word Wolverine command.
+        /// Ratios have one decimal place and levels fit 7 bits, so the presets survive the record
+        /// data round trip.
         /// </summary>
         public static WnrPreset GetPresetFor(WnrSuppressionStrengthChoice strength, int numberOfFftBins, decimal sampleRateHz)
         {
@@ -40,7 +37,7 @@ namespace TorreVik.Eulear.EulearApi
                 numLowFrequencySuppressionBins,
                 LowFrequencyCompressionRatios[index],
                 HighFrequencyCompressionRatios[index],
-                Enumerable.Repeat(SingleMicDetectionThresholds_dBSPL[index], NumberOfSingleMicDetectionThresholds),
+                Enumerable.Repeat(SingleMicDetectionThresholds_dBSPL[index], Math.Max(1, numberOfFftBins * 3 / 32)),
                 Enumerable.Repeat(KneePoints_dBSPL[index], numberOfFftBins));
         }
     }

@@ -367,7 +367,7 @@ namespace TorreVik.Eulear.Tests
                 session.Run("WnrAdvancedSetValuesToPresetAction");
                 // 2000 Hz over 125 Hz bins; ratios 6.0 and 2.5; thresholds 60 and knee points 50 dB SPL.
                 var module = session["Programs.1.WnrAdvancedModule"];
-                Assert.Equal(new[] { 16m, 6.0m, 2.5m, 60m, 50m }, new[] { "NumberOfLowFrequencySuppressionBins", "LowFrequencyCompressionRatio", "HighFrequencyCompressionRatio", "SingleMicDetectionThresholds_dBSPL.7", "CompressionKneePoints_dBSPL.63" }.Select(p => module[p].GetDecimal()));
+                Assert.Equal(new[] { 16m, 6.0m, 2.5m, 60m, 50m }, new[] { "NumberOfLowFrequencySuppressionBins", "LowFrequencyCompressionRatio", "HighFrequencyCompressionRatio", "SingleMicDetectionThresholds_dBSPL.5", "CompressionKneePoints_dBSPL.63" }.Select(p => module[p].GetDecimal()));
                 Assert.Equal(60m, session["Programs.0.WnrAdvancedModule.CompressionKneePoints_dBSPL.0"].GetDecimal());
 
                 session.SetAction("WnrAdvancedSetValuesToPresetAction.ProgramIndexToSet", "8");

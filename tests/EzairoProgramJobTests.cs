@@ -207,20 +207,31 @@ namespace TorreVik.Eulear.Tests
             var modules = SubmitCommands.Keys.Where(m => writer.Device.Properties["Programs.1." + m] != PropertyItem.Null && !Unselected(m + ".", input)).ToList();
             Assert.Equal(new string[0], modules.Where(m => string.Join(" ", Words(sent, SubmitCommands[m])) == string.Join(" ", Words(defaults, SubmitCommands[m]))));
 
-            using var reader = new Session(file, "ezairo", Session.Key, options);
-            foreach (var command in sent.Where(c => (c.CommandId & 0xFF0FFF) == 0x800001))
+            Session Read(params string[] readOptions)
             {
-                reader.Stand.Send(command.CommandId | 0x10, command.Words);
+                var reader = new Session(file, "ezairo", Session.Key, readOptions);
+                foreach (var command in sent.Where(c => (c.CommandId & 0xFF0FFF) == 0x800001))
+                {
+                    reader.Stand.Send(command.CommandId | 0x10, command.Words);
+                }
+                // The DSP reports the WDRC words it was sent: thresholds, ratios, bin gains, output thresholds and ratios.
+                var wdrcReadIds = new Dictionary<long, long> { [2] = 0x800372, [5] = 0x801372, [6] = 0x802372, [7] = 0x803372, [10] = 0x804372 };
+                foreach (var command in sent.Where(c => (c.CommandId & 0xF00FFF) == 0x8000B2 && wdrcReadIds.ContainsKey((c.CommandId >> 12) & 0x3F)))
+                {
+                    reader.Stand.Send(wdrcReadIds[(command.CommandId >> 12) & 0x3F] | (command.CommandId & 0xFC0000), command.Words);
+                }
+                reader.Run("ReadCalibrationAction");
+                reader.SetAction("ReadProgramAction.ProgramIndexToRead", "1");
+                reader.Run("ReadProgramAction");
+                return reader;
             }
-            // The DSP reports the WDRC words it was sent: thresholds, ratios, bin gains, output thresholds and ratios.
-            var wdrcReadIds = new Dictionary<long, long> { [2] = 0x800372, [5] = 0x801372, [6] = 0x802372, [7] = 0x803372, [10] = 0x804372 };
-            foreach (var command in sent.Where(c => (c.CommandId & 0xF00FFF) == 0x8000B2 && wdrcReadIds.ContainsKey((c.CommandId >> 12) & 0x3F)))
+            if (option == "WnrAdvanced" && file == "ezairo-1.txt")
             {
-                reader.Stand.Send(wdrcReadIds[(command.CommandId >> 12) & 0x3F] | (command.CommandId & 0xFC0000), command.Words);
+                // The advanced WNR record has a size that a session without the option reads as WNR (it knows 32, 64 and 128 bins).
+                using var plain = Read();
+                Assert.Equal("Boolean.True", plain["Programs.1.WnrModule.Enabled"].ValueAsString());
             }
-            reader.Run("ReadCalibrationAction");
-            reader.SetAction("ReadProgramAction.ProgramIndexToRead", "1");
-            reader.Run("ReadProgramAction");
+            using var reader = Read(options);
             var read = ProgramValues(reader.Device, input);
             var lost = written.Where(kv => read[kv.Key] != kv.Value).Select(kv => $"{kv.Key}: wrote {kv.Value}, read {read[kv.Key]}").ToList();
             Assert.True(lost.Count == 0, string.Join("\n", lost));
