@@ -115,7 +115,7 @@ namespace TorreVik.Eulear.Stubs
         public bool Send(long commandId, IReadOnlyList<long> words)
         {
             received.Add(new ReceivedCommand(commandId, words.ToArray()));
-            if (commandId == UnlockCommandId && words.Count > 0)
+            if (commandId == UnlockCommandId)
             {
                 IsUnlocked = SameWords(words, UnlockWords);
             }

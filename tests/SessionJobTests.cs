@@ -87,19 +87,20 @@ namespace TorreVik.Eulear.Tests
             Assert.Equal(33, info.Keys.Count(k => k.EndsWith(".ModuleNumber")));
         }
 
-        // Jobs 1 to 5: a wrong key ends in CommsUnlockFailException, with the link closed again.
+        // Jobs 1 to 5: a wrong key ends in CommsUnlockFailException, with the link closed again; key 0 sends no words over packets.
         [Theory]
         [InlineData("ezairo-1.txt", "ezairo")]
         [InlineData("ezairo-1.txt", "ezairo-packets")]
+        [InlineData("ezairo-1.txt", "ezairo-packets", 0)]
         [InlineData("wolverine-1.txt", "voyageur")]
-        public void WrongKeyFailsTheUnlockAndClosesTheLink(string file, string connection)
+        public void WrongKeyFailsTheUnlockAndClosesTheLink(string file, string connection, long key = 2)
         {
             var stand = Stand(file);
             var createParams = Join(connection, stand, out var isOpen);
-            createParams.CommsUnlockKey = 2;
+            createParams.CommsUnlockKey = key;
 
             var e = Assert.Throws<CommsUnlockFailException>(() => new EulearApi.Eulear().CreateDevice(createParams));
-            Assert.EndsWith("Key used: 2", e.Message);
+            Assert.EndsWith($"Key used: {key}", e.Message);
             Assert.False(stand.IsUnlocked);
             Assert.False(isOpen());
         }
