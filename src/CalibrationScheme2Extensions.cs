@@ -95,7 +95,9 @@ namespace TorreVik.Eulear.EulearApi
         // Our best estimate of the relevant value is to take the average,
         // though this is only really useful for UI purposes if the property
         // is defined over a restricted range.
-        return pointArray.Average(p => p.Y);
+        return limitToCalibratedRange
+          ? calibrationPropertyGroup.GetCalibrationPointsFor(PropertyItemIds.Framework.CalibrationScheme2PropertyItemIds.FrequencyDependentRearInput_dB, true).Average(p => p.Y)
+          : pointArray.Average(p => p.Y);
       }
 
       throw new InvalidOperationException("Calibration group does not define a rear mic calibration property");
