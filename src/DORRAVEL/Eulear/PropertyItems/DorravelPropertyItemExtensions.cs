@@ -109,10 +109,10 @@ namespace DORRAVEL.Eulear.PropertyItems
                 {
                     return Enumerable.Empty<KeyValuePair<string, PropertyItem>>();
                 }
-                // Below the first level the predicate is not passed on, so every descendant of an
-                // accepted group is returned.
+                // The predicate is passed on, so descendants of an accepted group are filtered
+                // the same way at every level.
                 return i is PropertyGroup group
-                    ? group.Flatten(currentIdentifier + i.Identifier)
+                    ? group.Flatten(currentIdentifier + i.Identifier, predicate)
                     : new[] {new KeyValuePair<string, PropertyItem>(currentIdentifier + i.Identifier, i)};
             });
         }
