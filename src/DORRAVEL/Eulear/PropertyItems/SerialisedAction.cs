@@ -81,14 +81,14 @@ namespace DORRAVEL.Eulear.PropertyItems
 
         public bool Equals(SerialisedAction other)
         {
-            // Properties are compared pairwise by Zip, so a longer list with a matching prefix
-            // still counts as equal.
+            // Properties are compared pairwise in order, and lists of different length are not
+            // equal.
             if (other == null || Identifier != other.Identifier)
             {
                 return false;
             }
 
-            return Properties.Zip(other.Properties, (a, b) => a.Equals(b)).All(x => x);
+            return Properties.SequenceEqual(other.Properties);
         }
 
         public override int GetHashCode()
