@@ -27,7 +27,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS
         public FftBins FftBins { get; private set; }
 
         /// <summary>
-        /// Stored but not used in DoAction, which always passes false to the command set.
+        /// Passed to the command set in DoAction.
         /// </summary>
         public bool OverrideWapNoiseThresholdChannels { get; private set; }
 
@@ -41,7 +41,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS
                     this.FftBins,
                     eulearActionParams,
                     casInterpreter,
-                    overrideWapNoiseThresholdChannels: false);
+                    overrideWapNoiseThresholdChannels: this.OverrideWapNoiseThresholdChannels);
 
             // Writes go to program RAM and are recorded in command history under ProgramRAM.
             var writeToRamCommand = eulearActionParams.CreateEzairoBlockIdStartBit18CommandWriter(CommandHistoryIds.ProgramRAM);
