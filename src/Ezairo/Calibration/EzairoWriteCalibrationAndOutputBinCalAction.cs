@@ -54,7 +54,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
             }
             // Skips the leading value and casts each remaining value to a byte, so only the low 8
             // bits are kept.
-            var bytes = calItem.Values.Skip(1).Select(x => (byte)x).ToList();
+            var bytes = calItem.Values.Skip(1).Select(x => unchecked((byte)(long)x)).ToList();
             // Pads with zeros so the bytes divide into whole 3-byte words.
             while (bytes.Count % 3 != 0)
             {
