@@ -90,7 +90,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
             // record the program is left untouched.
             var ddm1FittingTableItem = fittingTableItems.FirstOrDefault(x => x.RecordId == Ddm1RecordId);
 
-            if (ddm1FittingTableItem == null)
+            if (ddm1FittingTableItem == null || ddm1FittingTableItem.RecordData == null)
             {
                 return;
             }
