@@ -92,7 +92,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
             // record must be read by the action for its own generation.
             var ddm2FittingTableItem = fittingTableItems.FirstOrDefault(x => x.RecordId == Ddm2RecordId);
 
-            if (ddm2FittingTableItem == null)
+            if (ddm2FittingTableItem == null || ddm2FittingTableItem.RecordData == null)
             {
                 return;
             }
