@@ -43,8 +43,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MCNS
         {
             var mcnsProperties = program[McnsPropertyItemIds.McnsModule];
             var isEnabled = mcnsProperties[McnsPropertyItemIds.Enabled].AsBool();
-            // A disabled module has no record: null data removes it, as the reader takes any
-            // record with this id as enabled.
+            // A disabled module has no record: null data removes it.
             if (!isEnabled)
             {
                 var bypassedMcnsFittingTableItem = new FittingTableItem(EzairoMcnsRecordId, null);
@@ -94,9 +93,9 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MCNS
 
             // Only the first record with this id is read.
             var mcnsRecordData = fittingTableItems.FirstOrDefault(x => x.RecordId == EzairoMcnsRecordId);
-            var isMcnsRecordDataPresent = (mcnsRecordData != null);
-            // Enablement is inferred from the presence of the record alone. A record with no data
-            // would be treated as enabled and unpacked.
+            var isMcnsRecordDataPresent = (mcnsRecordData != null && mcnsRecordData.RecordData != null && mcnsRecordData.RecordData.Any());
+            // Enablement is inferred from the presence of a record that holds data. A record with
+            // no data is treated as disabled and is not unpacked.
             if (isMcnsRecordDataPresent)
             {
                 var recordData = mcnsRecordData.RecordData;
