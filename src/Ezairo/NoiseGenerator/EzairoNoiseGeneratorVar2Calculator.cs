@@ -167,7 +167,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.NoiseGenerator
         /// </summary>
         private static long FilterTapToDspFormat(decimal filterTapValue)
         {
-            return (int) CommonMath.StandardRound(filterTapValue * 4194304m, 0) & 0xffffff;
+            return (long) CommonMath.StandardRound(filterTapValue * 4194304m, 0) & 0xffffff;
         }
     }
 }
