@@ -28,7 +28,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
 
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            var eulearActionParamsToUse = EzairoWdrcLiveDisplayUtilities.CloneEulearActionParamsForProgramToUse(eulearActionParams, PropertyItemIds.WDRC.WdrcGetChannelOutputsActionIds.ProgramIndexToUse, MaxNumPrograms);
+            var eulearActionParamsToUse = EzairoWdrcLiveDisplayUtilities.CloneEulearActionParamsForProgramToUse(eulearActionParams, PropertyItemIds.WDRC.WdrcGetChannelOutputsAndGainsActionIds.ProgramIndexToUse, MaxNumPrograms);
             int channelCount = EzairoWdrcLiveDisplayUtilities.GetNumberOfActiveWdrcChannels(eulearActionParamsToUse.PropertyToActOn);
             var channelStartBins = EzairoWdrcLiveDisplayUtilities.GetChannelStartBins(eulearActionParamsToUse.PropertyToActOn);
             // The device packs two values per word, so an odd channel count is padded by one so
