@@ -69,14 +69,14 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
         }
 
         /// <summary>
-        /// The enabled flag comes only from whether a record with this ID is present. Any other
-        /// records in the table are ignored.
+        /// The enabled flag comes only from whether a record with this ID and with data is present.
+        /// Any other records in the table are ignored.
         /// </summary>
         public override void SetFromFittingTable(IEnumerable<FittingTableItem> fittingTableItems, PropertyItem program)
         {
             var wnrAdvancedModule = program[Path.WnrAdvancedModule];
             var wnrAdvancedRecord = fittingTableItems.FirstOrDefault(x => x.RecordId == WnrVar1AdvancedRecordId);
-            var enabled = wnrAdvancedRecord != null;
+            var enabled = wnrAdvancedRecord != null && wnrAdvancedRecord.RecordData != null;
 
             if (enabled)
             {
