@@ -25,7 +25,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ADRO
             var wolverine20BitWordReader = new WolverineLiveDisplay20BitWordBlockReader(18957L, 2 * FftBins.NumberOfBins);
             var words = wolverine20BitWordReader.GetLiveDisplayWords(eulearActionParams.ConnectionAgent);
 
-            var programIndex = (int)eulearActionParams.PropertyToActOn[CasReadGainsActionIds.ProgramIndexToGetInputModeDataFrom].GetDecimal();
+            var programIndex = (int)eulearActionParams.PropertyToActOn[CasReadInstantaneousInputLevelsActionIds.ProgramIndexToGetInputModeDataFrom].GetDecimal();
 
             var programPropertyItem = eulearActionParams.DeviceToActOn.Properties[PropertyItemIds.Framework.StandardPropertyItemIds.Programs][programIndex.ToString()];
 
