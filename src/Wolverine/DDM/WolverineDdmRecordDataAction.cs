@@ -62,7 +62,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.DDM
             // left unchanged.
             FittingTableItem ddmFitTableItem = fittingTableItems.FirstOrDefault(x => x.RecordId == WolverineDdmRecordId);
 
-            if (ddmFitTableItem == null)
+            if (ddmFitTableItem == null || ddmFitTableItem.RecordData == null)
             {
                 return;
             }
