@@ -119,7 +119,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ENR
             // touched.
             var fittingTableItem = fittingTableItems.FirstOrDefault(fti => fti.RecordId == WolverineEnrRecordId);
 
-            if (fittingTableItem == null)
+            if (fittingTableItem == null || fittingTableItem.RecordData == null)
             {
                 GetEnrEnabledPropertyItem(program).SetBool(false);
                 return;
