@@ -56,7 +56,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MixedMode
             FittingTableItem mixedModeFittingTableItem =
                 fittingTableItems.FirstOrDefault(x => x.RecordId == WolverineMixedModeRecordId);
 
-            if (mixedModeFittingTableItem == null)
+            if (mixedModeFittingTableItem == null || mixedModeFittingTableItem.RecordData == null)
             {
                 return;
             }
@@ -66,7 +66,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MixedMode
             // Signed with 15 fractional-free bits, so the stored 16-bit word reads back as a
             // whole-number dB value.
             FixedPointType fixedPointType = new FixedPointType(true, 15, 0);
-            // Only the first word is used; a record with null or empty data fails here.
+            // Only the first word is used; a record with empty data fails here.
             decimal micInputScaleGainDb = fixedPointType.FixedPointToDecimal(recordData.First());
 
             program[MixedModePropertyItemIds.MixedModeModule][MixedModePropertyItemIds.MicInputScale_dB]
