@@ -69,9 +69,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
 
         private string EventNameFromActionParams(EulearActionParams eulearActionParams)
         {
-            // This reads the play action's event-name id, not the read-header id that
-            // CreateActionDefinition declares.
-            return eulearActionParams.PropertyToActOn[TuneAlertsPlayActionIds.EventNameToPlay].AsChoice().Value.ChoiceIdentifier;
+            // This reads the read-header event-name id that CreateActionDefinition declares.
+            return eulearActionParams.PropertyToActOn[TuneAlertsReadHeaderActionIds.EventNameToRead].AsChoice().Value.ChoiceIdentifier;
         }
     }
 }
