@@ -26,7 +26,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
 
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            var selectedEventName = eulearActionParams.PropertyToActOn[TuneAlertsPlayActionIds.EventNameToPlay].AsChoice().Value.ChoiceIdentifier;
+            var selectedEventName = eulearActionParams.PropertyToActOn[TuneAlertsWriteActionIds.EventNameToWrite].AsChoice().Value.ChoiceIdentifier;
             var eventsGroup = eulearActionParams.DeviceToActOn.Properties[StandardPropertyItemIds.GlobalModules][TuneAlertsPropertyItemIds.TuneAlertsModule];
             var selectedEvent = eventsGroup[selectedEventName];
 
