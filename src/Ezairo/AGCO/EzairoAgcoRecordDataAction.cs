@@ -20,8 +20,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.AGCO
 
 			var isEnabled = module[PropertyItemIds.AGCO.AgcoPropertyItemIds.Enabled].AsBool();
 
-			// A disabled module has no record: null data removes it, as reading back treats any
-			// record with this id as enabled.
+			// A disabled module has no record: null data removes it.
 			if (!isEnabled)
 				return new FittingTableItem(AgcoRecordId, null);
 
@@ -50,11 +49,11 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.AGCO
 			var module = program[PropertyItemIds.AGCO.AgcoPropertyItemIds.AgcoModule];
 
 			var recordItem = fittingTableItems.FirstOrDefault(x => x.RecordId == AgcoRecordId);
-			// The mere presence of the record means enabled; a missing record disables the module
-			// and leaves the other values unchanged.
-			var isEnabled = recordItem != null;
+			// A record with data means enabled; a missing or empty record disables the module and
+			// leaves the other values unchanged.
+			var isEnabled = recordItem != null && recordItem.RecordData.Any();
 
-			if (recordItem != null)
+			if (isEnabled)
 			{
 				var data = recordItem.RecordData.ToArray();
 
