@@ -112,6 +112,8 @@ namespace TorreVik.Eulear.Tests
             Assert.Equal("Boolean.False", session.Run("GetIsWriteProgramRestrictedAction")["IsWriteProgramRestricted"]);
             session.Set("Programs.StartupDelay_s", "3.5");
             session.Set("Programs.4.ProgramConfigModule.VolumeMin_dB", "-12");
+            session.Set("Programs.4.Amplifier3Module.AdaptiveEnabled", "Boolean.True");
+            session.Set("Programs.4.Amplifier3Module.NumberOfActiveChannels", "8");
             session.SetAction("WriteProgramAndStartupDelayAction.ProgramIndexToWrite", "4");
             var mark = session.Stand.Received.Count;
             session.Run("WriteProgramAndStartupDelayAction");
@@ -119,6 +121,8 @@ namespace TorreVik.Eulear.Tests
 
             Assert.Equal(new ReceivedCommand(0x800061, new long[] { 0, 0, 350 }).ToString(), sent[0].ToString());
             Assert.Equal(0xFE01B4, Words(sent, 0x800081)[2]);
+            // Amplifier3 sends its WAP noise thresholds in the ten fixed channels of 64 bins, not in the program's eight.
+            Assert.Equal(10, Words(sent, 0x80B832).Count(w => w != 0));
             Assert.Contains(sent, c => c.CommandId == 0x800001);
             Assert.Equal(0x804021, sent.Last().CommandId);
 
@@ -140,11 +144,23 @@ namespace TorreVik.Eulear.Tests
             session.Set("Programs.0.IssModule.Enabled", "Boolean.True");
             session.Set("Programs.0.WdrcModule.NumberOfActiveChannels", "2");
             session.Set("Programs.0.InputModule", "DdmModule");
+            session.Set("Programs.0.McnsModule.Enabled", "Boolean.True");
+            session.Set("Programs.0.AgcoModule.Enabled", "Boolean.True");
+            // The stored table also holds the empty MCNS and AGCO records that a disabled module was stored as.
+            var table = Enumerable.Range(0, 7).SelectMany(b => session.Stand.StoredWords(0x800011 | b << 12)).Select(w => (int)w);
+            var words = FittingTableFormatter.Encode(FittingTableFormatter.Decode(table)
+                .Concat(new[] { new FittingTableItem(8, new int[0]), new FittingTableItem(35, new int[0]) }).OrderBy(i => i.RecordId)).ToList();
+            for (var block = 0; block * 16 < words.Count; block++)
+            {
+                session.Stand.Send(0x800011 | block << 12, words.Skip(block * 16).Take(16).Select(w => (long)w).ToArray());
+            }
             session.SetAction("ReadProgramAction.ProgramIndexToRead", "0");
             var mark = session.Stand.Received.Count;
             session.Run("ReadProgramAction");
 
             Assert.Contains(session.SentFrom(mark), c => c.CommandId == 0x800031);
+            Assert.Equal("Boolean.False", session["Programs.0.McnsModule.Enabled"].ValueAsString());
+            Assert.Equal("Boolean.False", session["Programs.0.AgcoModule.Enabled"].ValueAsString());
             Assert.Equal("Boolean.False", session["Programs.0.IssModule.Enabled"].ValueAsString());
             Assert.Equal("1", session["Programs.0.WdrcModule.NumberOfActiveChannels"].ValueAsString());
             Assert.Equal("FrontMicModule", session["Programs.0.InputModule"].ValueAsString());

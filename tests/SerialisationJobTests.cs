@@ -35,6 +35,11 @@ namespace TorreVik.Eulear.Tests
                 saved.ForEach(item => item.WriteValueToTarget(session[item.QualifiedIdentifier]));
                 Assert.Equal("Boolean.False", session[StandbyEnabled].ValueAsString());
                 Assert.Equal("5", session[StandbyThreshold].ValueAsString());
+
+                // A predicate applies at every level: an accepted group keeps only the children it accepts.
+                var kept = session.Device.Properties.Flatten((id, item) => id == "GlobalModules" || id.StartsWith("GlobalModules.StandbyModule")).ToList();
+                Assert.Equal(saved.Count, kept.Count);
+                Assert.All(kept, kv => Assert.StartsWith("GlobalModules.StandbyModule.", kv.Key));
             }
         }
 
@@ -101,6 +106,7 @@ namespace TorreVik.Eulear.Tests
                     SerialisedAction.GetWriteActionForIdentifier(StandbyEnabled),
                     new SerialisedAction(writeProgram1),
                 };
+                Assert.NotEqual(new SerialisedAction("WriteProgramAction"), new SerialisedAction(writeProgram1));
                 var ordered = SerialisedAction.OptimiseActionOrder(queue, 1).ToList();
                 ordered.AddRange(SerialisedAction.GetRequiredSubsequentActions(ordered));
                 Assert.Equal(new[] { "WriteProgramAction", "WriteProgramAndStartupDelayAction", "StandbyWriteAction", "WriteGlobalModuleDataAction" },
