@@ -141,7 +141,7 @@ namespace TorreVik.Eulear.Example
                 }
                 SerialisedPropertyItem.WriteValueToTarget(target, argument.Substring(equals + 1), root == device.Actions);
                 var write = root == device.Properties ? SerialisedAction.GetWriteActionForIdentifier(path.Substring(path.IndexOf('.') + 1)) : null;
-                if (liveProgram.HasValue && write != null && !queue.Any(q => q.Identifier == write.Identifier && q.Properties.SequenceEqual(write.Properties)))
+                if (liveProgram.HasValue && write != null && !queue.Contains(write))
                 {
                     queue.Add(write);
                 }
