@@ -20,10 +20,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.TuneAlerts
 
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            // The event name is taken from the play action's choice id, while the definition below
-            // declares the read-header id; both must resolve to the same item for this lookup to
-            // succeed.
-            string eventName = eulearActionParams.PropertyToActOn[PropertyItemIds.TuneAlerts.TuneAlertsPlayActionIds.EventNameToPlay].AsChoice().Value.ChoiceIdentifier;
+            string eventName = eulearActionParams.PropertyToActOn[PropertyItemIds.TuneAlerts.TuneAlertsReadHeaderActionIds.EventNameToRead].AsChoice().Value.ChoiceIdentifier;
             int eventId = EventsInfo.EventIdFromEventName(eventName);
             // Each event has its own pair of block-zero commands, so the reader/writer below
             // addresses only this event's block.
