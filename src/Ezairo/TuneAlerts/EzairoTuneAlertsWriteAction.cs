@@ -27,9 +27,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.TuneAlerts
 
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            // Uses the play action's choice id even though the definition declares
-            // EventNameToWrite; the two ids must address the same item.
-            string eventName = eulearActionParams.PropertyToActOn[PropertyItemIds.TuneAlerts.TuneAlertsPlayActionIds.EventNameToPlay].AsChoice().Value.ChoiceIdentifier;
+            string eventName = eulearActionParams.PropertyToActOn[PropertyItemIds.TuneAlerts.TuneAlertsWriteActionIds.EventNameToWrite].AsChoice().Value.ChoiceIdentifier;
             int eventId = EventsInfo.EventIdFromEventName(eventName);
             int blockZeroReadCommand = EzairoTuneAlertsCommandCalculator.GetReadCommandForEventId(eventId);
             int blockZeroWriteCommand = EzairoTuneAlertsCommandCalculator.GetWriteCommandForEventId(eventId);
