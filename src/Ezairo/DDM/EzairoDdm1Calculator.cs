@@ -8,8 +8,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
 {
     class EzairoDdm1Calculator : EzairoDdmCalculatorCommon
     {
-        public EzairoDdm1Calculator(FftBins fftBins, bool ddmEnabled, decimal omniThreshold, bool openEarModeEnabled, decimal openEarModeCutoffFrequencyHz, DdmMode ddmMode, FdmPolarPattern fdmPolarPattern, decimal compensatingFilterCutoffFrequencyHz, decimal adaptionFilterTimeConstantSeconds, bool omniThresholdAppliesToFdm, decimal micDelayMicroSeconds, decimal micSensitivity, decimal averageInputCal)
-            : base(fftBins, ddmEnabled, omniThreshold, openEarModeEnabled, openEarModeCutoffFrequencyHz, ddmMode, fdmPolarPattern, compensatingFilterCutoffFrequencyHz, adaptionFilterTimeConstantSeconds, omniThresholdAppliesToFdm, micDelayMicroSeconds, micSensitivity, averageInputCal)
+        public EzairoDdm1Calculator(FftBins fftBins, bool ddmEnabled, decimal omniThreshold, bool openEarModeEnabled, decimal openEarModeCutoffFrequencyHz, DdmMode ddmMode, FdmPolarPattern fdmPolarPattern, decimal compensatingFilterCutoffFrequencyHz, decimal adaptionFilterTimeConstantMilliseconds, bool omniThresholdAppliesToFdm, decimal micDelayMicroSeconds, decimal micSensitivity, decimal averageInputCal)
+            : base(fftBins, ddmEnabled, omniThreshold, openEarModeEnabled, openEarModeCutoffFrequencyHz, ddmMode, fdmPolarPattern, compensatingFilterCutoffFrequencyHz, adaptionFilterTimeConstantMilliseconds, omniThresholdAppliesToFdm, micDelayMicroSeconds, micSensitivity, averageInputCal)
         {
 
         }

@@ -81,9 +81,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
             var openEarModeEnabled = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.OpenEarModeEnabled].AsBool();
             var openEarModeCutoffFrequencyHz = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.OpenEarModeCutoffFrequency_Hz].GetDecimal();
             var compensatingFilterCutoffFrequencyHz = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.CompensatingFilterCutoffFrequency_Hz].GetDecimal();
-            // The property holds milliseconds but is passed as the seconds argument with no
-            // conversion; the calculator receives the raw value.
-            var adaptionFilterTimeConstantSeconds = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.AdaptionFilterTimeConstant_ms].GetDecimal();
+            var adaptionFilterTimeConstantMilliseconds = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.AdaptionFilterTimeConstant_ms].GetDecimal();
             var omniThresholdAppliesToFdm = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.OmniThresholdAppliesToFixedDirectionalMic].AsBool();
             var ddmModeChoice = ddmModule[PropertyItemIds.DDM.DdmPropertyItemIds.DdmMode].AsChoice().Value;
             var ddmMode = ddmModeChoice.Equals(DdmModeChoice.AdaptiveDirectionalMic) ? DdmMode.AdaptiveDirectionalMic : DdmMode.FixedDirectionalMic;
@@ -109,7 +107,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
                 ddmMode,
                 fdmPolarPattern,
                 compensatingFilterCutoffFrequencyHz,
-                adaptionFilterTimeConstantSeconds,
+                adaptionFilterTimeConstantMilliseconds,
                 omniThresholdAppliesToFdm,
                 micDelay_us,
                 micSensitivity,

@@ -20,7 +20,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
         /// <param name="ddmMode">The DDM mode.</param>
         /// <param name="fdmPolarPattern">The FDM polar pattern to use, if the DDM mode is not adaptive.</param>
         /// <param name="compensatingFilterCutoffFrequencyHz">The compensating filter cutoff frequency in Hz.</param>
-        /// <param name="adaptionFilterTimeConstantSeconds">The adaption filter time constant in seconds.</param>
+        /// <param name="adaptionFilterTimeConstantMilliseconds">The adaption filter time constant in milliseconds.</param>
         /// <param name="omniThresholdAppliesToFdm">A value indicating whether the omni threshold applies to FDM.</param>
         /// <param name="micSwitchInWindEnabled">A value indicating whether the mic switch is in wind enabled.</param>
         /// <param name="micDelayMicroSeconds">The mic delay in microseconds.</param>
@@ -35,7 +35,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
             DdmMode ddmMode,
             FdmPolarPattern fdmPolarPattern,
             decimal compensatingFilterCutoffFrequencyHz,
-            decimal adaptionFilterTimeConstantSeconds,
+            decimal adaptionFilterTimeConstantMilliseconds,
             bool omniThresholdAppliesToFdm,
             bool micSwitchInWindEnabled,
             decimal micDelayMicroSeconds,
@@ -50,7 +50,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DDM
                   ddmMode,
                   fdmPolarPattern,
                   compensatingFilterCutoffFrequencyHz,
-                  adaptionFilterTimeConstantSeconds,
+                  adaptionFilterTimeConstantMilliseconds,
                   omniThresholdAppliesToFdm,
                   micDelayMicroSeconds,
                   micSensitivity,
