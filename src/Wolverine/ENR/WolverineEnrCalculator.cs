@@ -206,11 +206,11 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ENR
 
         private IEnumerable<long> GetDataType5Block2NoiseTCs()
         {
-            var normalTc = -(double)EnrPropertiesInterpreter.GetNoiseHoldSmoothingFactor();
+            var holdingTc = -(double)EnrPropertiesInterpreter.GetNoiseHoldSmoothingFactor();
             var fallingTc = -(double)EnrPropertiesInterpreter.GetNoiseFallingSmoothingFactor();
-            var holdingTc = -(double)EnrPropertiesInterpreter.GetNoiseNormalSmoothingFactor();
+            var normalTc = -(double)EnrPropertiesInterpreter.GetNoiseNormalSmoothingFactor();
             // The order of the three pairs sets which device slot each smoothing factor lands in.
-            return new[] { normalTc, fallingTc, holdingTc }.SelectMany(CreateNewAndOldTimeConstantWords).PadOrTruncate(12, 0L);
+            return new[] { holdingTc, fallingTc, normalTc }.SelectMany(CreateNewAndOldTimeConstantWords).PadOrTruncate(12, 0L);
         }
 
         public IEnumerable<long> GetDataType6LowNoiseGainFactors()
