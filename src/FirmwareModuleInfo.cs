@@ -15,9 +15,9 @@ namespace TorreVik.Eulear.EulearApi
         /// <summary>
         /// Builds the identifier and the version together so callers need not construct both.
         /// </summary>
-        public static FirmwareModuleInfo Create(int moduleNumber, int variantNumber, int version, int revsion, int update)
+        public static FirmwareModuleInfo Create(int moduleNumber, int variantNumber, int version, int revision, int update)
         {
-            return new FirmwareModuleInfo(new FirmwareModuleIdentifier(moduleNumber, variantNumber), new FirmwareModuleVersion(version, revsion, update));
+            return new FirmwareModuleInfo(new FirmwareModuleIdentifier(moduleNumber, variantNumber), new FirmwareModuleVersion(version, revision, update));
         }
 
         public override string ToString()

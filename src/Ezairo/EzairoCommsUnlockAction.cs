@@ -18,8 +18,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo
 
         private static void SendCommsUnlockCommand(EulearActionParams eulearActionParams)
         {
-            var carry = new [] { GetCommsUnlockCode(eulearActionParams) };
-            eulearActionParams.ConnectionAgent.SendData(0x800030, carry);
+            var dataToSend = new [] { GetCommsUnlockCode(eulearActionParams) };
+            eulearActionParams.ConnectionAgent.SendData(0x800030, dataToSend);
         }
 
         private static void ThrowIfUnlockCommsFailed(EulearActionParams eulearActionParams)

@@ -12,8 +12,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo
         {
             ExceptionMethods.ThrowInvalidOperationIfValueOutOfRange("StartupDelay", "seconds", startupDelaySeconds, 0.0m, 999.0m);
             var startupDelayValue = (long) CommonMath.StandardRound(startupDelaySeconds * 100, 0);
-            var carry = new[] { 0L, 0L, startupDelayValue };
-            connectionAgent.SendData(0x800061, carry);
+            var dataToSend = new[] { 0L, 0L, startupDelayValue };
+            connectionAgent.SendData(0x800061, dataToSend);
         }
     }
 }

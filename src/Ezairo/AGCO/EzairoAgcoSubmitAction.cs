@@ -15,11 +15,11 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.AGCO
 		public override IEnumerable<PropertyItems.PropertyItem> DoAction(EulearActionParams eulearActionParams)
 		{
 			// The command is recorded in the program RAM history, unlike the BLE commands.
-			var FittingtableHistory = eulearActionParams.CommandHistories[TorreVik.Eulear.EulearApi.History.CommandHistoryIds.ProgramRAM];
+			var programRamHistory = eulearActionParams.CommandHistories[TorreVik.Eulear.EulearApi.History.CommandHistoryIds.ProgramRAM];
 			var connectionAgent = eulearActionParams.ConnectionAgent;
 			var agcoCommandData = CreateAgcoSubmitCommandData(eulearActionParams);
 
-			connectionAgent.SendData(agcoCommandData.CommandId, agcoCommandData.Data, FittingtableHistory);
+			connectionAgent.SendData(agcoCommandData.CommandId, agcoCommandData.Data, programRamHistory);
 
 			return EmptyActionResult;
 		}

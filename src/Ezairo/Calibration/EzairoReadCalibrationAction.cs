@@ -123,17 +123,17 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
             var firstWord = readerWriter.Read(0, 1).ToArray();
             // Only the low 8 bits are used, so the count is 0 to 255 before it is compared with
             // MaxNumCalBlocks.
-            var cuentaDerBlocks = (int)(firstWord[0] & 0xFF);
-            if (cuentaDerBlocks > MaxNumCalBlocks)
+            var calBlockCount = (int)(firstWord[0] & 0xFF);
+            if (calBlockCount > MaxNumCalBlocks)
             {
-                throw new InvalidOperationException(String.Format("Invalid Calibration data. Block count of '{0}' exceeds maximum of {1}", cuentaDerBlocks, MaxNumCalBlocks));
+                throw new InvalidOperationException(String.Format("Invalid Calibration data. Block count of '{0}' exceeds maximum of {1}", calBlockCount, MaxNumCalBlocks));
             }
 
             var result = new List<long>();
             result.AddRange(firstWord);
             // Reads the remaining count - 1 entries starting after the first. A count of 0 gives
             // -1 here.
-            var readRest = readerWriter.Read(1, cuentaDerBlocks - 1);
+            var readRest = readerWriter.Read(1, calBlockCount - 1);
             result.AddRange(readRest);
             return result;
         }

@@ -28,12 +28,12 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
             // The calibration table is written first; the output-bin write runs only if that write
             // succeeds.
             base.DoAction(eulearActionParams);
-            var connationAgent = eulearActionParams.ConnectionAgent;
+            var connectionAgent = eulearActionParams.ConnectionAgent;
             var directToEepromHistory = eulearActionParams.CommandHistories[CommandHistoryIds.DirectToEEPROM];
             var submitWords = CalcSubmitWords(eulearActionParams);
             // A separate writer with 12 blocks, going through the direct-to-EEPROM command
             // history.
-            var readerWriter = new EzairoReaderWriter16WordBlocks(12, connationAgent, directToEepromHistory, WriteOutputBinCalCommandId);
+            var readerWriter = new EzairoReaderWriter16WordBlocks(12, connectionAgent, directToEepromHistory, WriteOutputBinCalCommandId);
             readerWriter.Write(0, submitWords);
             return EulearAction.EmptyActionResult;
         }

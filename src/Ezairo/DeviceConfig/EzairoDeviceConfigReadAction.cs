@@ -25,7 +25,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
         {
             var deviceConfigModule = eulearActionParams.DeviceToActOn.Properties[DeviceConfigPropertyItemIds.DeviceConfigModule];
 
-            var rw2 = new EzairoReaderWriter16WordBlocksExtraDataStartBit12(
+            var readerWriter = new EzairoReaderWriter16WordBlocksExtraDataStartBit12(
                 eulearActionParams.ConnectionAgent,
                 eulearActionParams.CommandHistories[CommandHistoryIds.DirectToEEPROM],
                 8388912, // 0x800130
@@ -34,7 +34,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
 
             // The rest of this class indexes up to word 23, so this read must yield at least 24
             // words or the list lookups below throw.
-            var readWords = rw2.Read(0, 2);
+            var readWords = readerWriter.Read(0, 2);
 
             SetIntoProperties(deviceConfigModule, readWords);
 
@@ -65,14 +65,14 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
             var readWordsList = readWords.ToList();
 
             // check order of properties against ezairo_dev_conf_dw_order in ezairo_device_configuration_definition.c
-            var msBetweenSoundUpdatesDspWord = readWordsList[0]; // var: dev_conf_beep_length_50ms_dw
+            var programBeepLengthDspWord = readWordsList[0]; // var: dev_conf_beep_length_50ms_dw
             // Word 1 packs three independent flags; each mask keeps one bit, so only zero versus
             // non-zero is meaningful.
             var switchModeSingleBeepOnlyDspWord = readWordsList[1] & 1; // var: dev_conf_beep_switchmode_beep_flag_dw; bit: pgm_single_beep_only_bit, 0x00000001
             var switchModeBeepsEnabledDspWord = readWordsList[1] & 2; // var: dev_conf_beep_switchmode_beep_flag_dw; bit: pgm_beeps_enable_bit , 0x00000002
             var switchModeAudioDisabledDspWord = readWordsList[1] & 4; // var: dev_conf_beep_switchmode_beep_flag_dw; bit: disable_audio_bit, 0x00000004
             var switchModeDspWord = readWordsList[2]; // var: dev_conf_beep_switchmode_tone_dw
-            var secondsUntilFlatBatteryBeepDspWord = readWordsList[3]; // var: dev_conf_flatbat_beep_length_50ms_dw
+            var flatBatteryBeepLengthDspWord = readWordsList[3]; // var: dev_conf_flatbat_beep_length_50ms_dw
             var numberOfFlatBatteryWarningBeepsDspWord = readWordsList[4]; // var: dev_conf_no_of_flatbat_warning_dw
             var flatBatteryWarningThresholdDspWord = readWordsList[5]; // var: dev_conf_flatbat_trigger_level_dw
             var timeBelowFlatBatteryThresholdBeforeLowBattWarningDspWord = readWordsList[6]; // var: dev_conf_flatbat_time_threshold_dw
@@ -100,7 +100,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
             var fftBinDurationMs = 64.0m / NumFftBins * 250;
 
             // convert from number of FFT bins
-            var secondsBetweenSoundUpdates = msBetweenSoundUpdatesDspWord / fftBinDurationMs;
+            var programBeepLengthSeconds = programBeepLengthDspWord / fftBinDurationMs;
             var singleBeepOnly = switchModeSingleBeepOnlyDspWord != 0;
             var soundUpdatesEnabled = switchModeBeepsEnabledDspWord != 0;
             var audioDisabled = switchModeAudioDisabledDspWord != 0;
@@ -109,7 +109,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
             var switchModeChoiceIndex = (int)(switchModeDspWord - 1);
             var switchModeChoice = DeviceConfigSwitchModeChoice.AllChoices[switchModeChoiceIndex];
             // Uses the same FFT-bin scale as the program beep length above.
-            var secondsUntilLowBatteryChime = secondsUntilFlatBatteryBeepDspWord / fftBinDurationMs;
+            var flatBatteryBeepLengthSeconds = flatBatteryBeepLengthDspWord / fftBinDurationMs;
             var numberOfFlatBatteryWarningBeeps = numberOfFlatBatteryWarningBeepsDspWord;
 
             // convert from multiples of 64
@@ -147,7 +147,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
 
             // set to properties
             deviceConfigModule[DeviceConfigPropertyItemIds.ProgramBeepLength_ms]
-                .SetDecimal(secondsBetweenSoundUpdates * 1000);
+                .SetDecimal(programBeepLengthSeconds * 1000);
             deviceConfigModule[DeviceConfigPropertyItemIds.ProgramSingleBeepOnly]
                 .SetBool(singleBeepOnly);
             deviceConfigModule[DeviceConfigPropertyItemIds.ProgramBeepsEnabled]
@@ -157,7 +157,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.DeviceConfig
             deviceConfigModule[DeviceConfigPropertyItemIds.SwitchMode]
                 .SetByChoice(switchModeChoice);
             deviceConfigModule[DeviceConfigPropertyItemIds.FlatBatteryBeepLength_ms]
-                .SetDecimal(secondsUntilLowBatteryChime * 1000);
+                .SetDecimal(flatBatteryBeepLengthSeconds * 1000);
             deviceConfigModule[DeviceConfigPropertyItemIds.NumberOfFlatBatteryWarningBeeps]
                 .SetDecimal(numberOfFlatBatteryWarningBeeps);
             deviceConfigModule[DeviceConfigPropertyItemIds.FlatBatteryWarningThreshold_V]

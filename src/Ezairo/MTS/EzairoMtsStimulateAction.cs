@@ -155,15 +155,15 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MTS
         {
             // Output calibration is interpolated at the reference tone, so the level is set for
             // that frequency only.
-            var rms2CenteredQ = calibration.Scheme2OutputCal(false);
-            var fittingCal = new PointCollection(rms2CenteredQ);
-            var fiitingCalAtReferenceToneHz = fittingCal.GetInterpolatedYValueAt(referenceToneHz);
+            var outputCalPoints = calibration.Scheme2OutputCal(false);
+            var fittingCal = new PointCollection(outputCalPoints);
+            var outputCalAtReferenceTone_dB = fittingCal.GetInterpolatedYValueAt(referenceToneHz);
 
             const decimal toneRefLevel = 4.8m;
 
             // Exponent of the linear amplitude in dB/20. An 80 dB tone with 0 dB calibration gives
             // (80 - 4.8) / 20 = 3.76.
-            var log20 = (double)(toneLeveldB - toneRefLevel - fiitingCalAtReferenceToneHz) / 20;
+            var log20 = (double)(toneLeveldB - toneRefLevel - outputCalAtReferenceTone_dB) / 20;
             // 134217728 is 2^27, the 0 dB scale; the result is clipped to 0..8388607 (2^23 - 1).
             var amplitude = CommonMath.StandardRound(134217728m * (decimal)Math.Pow(10, log20), 0);
             var levelWord = (int)ClipToLimits(amplitude, 0, 8388607m);

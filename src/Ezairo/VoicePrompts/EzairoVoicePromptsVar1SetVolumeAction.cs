@@ -29,8 +29,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.VoicePrompts
             var inputCal = eulearActionParams.Scheme2FrontInputCal(false);
 
             // Read event Id from Eulear
-            var eventNameToSetEnabledState = eulearActionParams.DeviceToActOn.Actions[VoicePromptsSetVolumeActionIds.Action][VoicePromptsSetVolumeActionIds.EventNameToSetVolume].AsChoice();
-            var eventName = eventNameToSetEnabledState.Value.ChoiceIdentifier;
+            var eventNameToSetVolume = eulearActionParams.DeviceToActOn.Actions[VoicePromptsSetVolumeActionIds.Action][VoicePromptsSetVolumeActionIds.EventNameToSetVolume].AsChoice();
+            var eventName = eventNameToSetVolume.Value.ChoiceIdentifier;
             var eventId = EventsInfo.EventIdFromEventName(eventName);
 
             // Check if the event has been written before we try to write its volume

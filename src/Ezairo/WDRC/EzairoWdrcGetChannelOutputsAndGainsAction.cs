@@ -40,21 +40,21 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
                 eulearActionParamsToUse.ConnectionAgent,
                 8487090,
                 readChannelCount * 2).ToList();
-            var rawEezIfCoupler = CalibrationScheme2Extensions.Scheme2OutputCal(eulearActionParamsToUse, false)
+            var binOutputCals = CalibrationScheme2Extensions.Scheme2OutputCal(eulearActionParamsToUse, false)
                 .Select(p => p.Y)
                 .ToList();
             decimal binGain = EzairoCommonMethods.GetFftGainFor(NumFftBins);
             var channelBinsInterpreter = new ChannelStartBinsInterpreter(NumFftBins, channelStartBins);
             // Averages the per-bin coupler calibration into per-channel values, so index i lines
             // up with channel i of the device data.
-            var rawEezIfChannel = channelBinsInterpreter.BinsToChannelsByAverage(rawEezIfCoupler).ToList();
+            var channelOutputCals = channelBinsInterpreter.BinsToChannelsByAverage(binOutputCals).ToList();
             var outputNumerators = new List<decimal>();
             for (int i = 0; i < channelCount; i++)
             {
                 // Output level adds the calibration and a fixed 72.24 offset to the device value
                 // and takes away the FFT bin gain; a raw value of 65536 adds 3.01 dB to that sum.
                 decimal channelLevel =
-                    3.01m * combinedData[i] / 65536m + rawEezIfChannel[i] - binGain + 72.24m;
+                    3.01m * combinedData[i] / 65536m + channelOutputCals[i] - binGain + 72.24m;
                 outputNumerators.Add(CommonMath.StandardRound(channelLevel, 0));
             }
 

@@ -85,7 +85,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
 
             // Dual-mic detection threshold and suppression time constant are fixed here. The other tuning
             // values come from the preset chosen by strength, bin count and sample rate.
-            var countCalculator = new EzairoWnrVar0Calculator(new FftBins(SampleRateHz, NumFftBins), frontInputCal, rearInputCal,
+            var wnrCalculator = new EzairoWnrVar0Calculator(new FftBins(SampleRateHz, NumFftBins), frontInputCal, rearInputCal,
                 gainAdjusts, enabled, dualMicsEnabled, dualMicDetectionThreshold: 75, suppressionTimeConstantms: 200,
                 numLowFrequencySuppressionBins: preset.NumLowFrequencySuppressionBins,
                 lowFrequencyCompressionRatio: preset.LowFrequencyCompressionRatio,
@@ -95,7 +95,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
 
             // Commands are returned even when WNR is disabled; the enabled flag is passed into the
             // calculator.
-            return countCalculator.GetWnrSubCommands();
+            return wnrCalculator.GetWnrSubCommands();
         }
 
         private void Validate(bool dualMicEnabled, int inputMode)

@@ -237,10 +237,10 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
 
             // This counts the bits used before padding. For example, with 16 bins: 62 + 16×7 = 174
             // bits.
-            var globalWaitingBits = NumberOfBitsInAdvancedRecordDataBeforeCompressionKneePoints + (this.NumFftBins * 7);
+            var bitsBeforePadding = NumberOfBitsInAdvancedRecordDataBeforeCompressionKneePoints + (this.NumFftBins * 7);
             // This rounds up to the next 24-bit word boundary. Continuing the example, 174 becomes
             // 192, giving 18 zero bits. When the bits already fill whole words, the padding is 0.
-            var zeroByteAlignmentPadding = ((globalWaitingBits + 23) / 24 * 24) - globalWaitingBits;
+            var zeroByteAlignmentPadding = ((bitsBeforePadding + 23) / 24 * 24) - bitsBeforePadding;
             packer.AddValue(0, zeroByteAlignmentPadding);
 
             // Each single-mic threshold takes 8 bits and starts on a word boundary because of the
@@ -340,9 +340,9 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
                 compressionKneePoints.Add(unpacker.RetrieveBitsAsValue(7));
             }
 
-            var globalWaitingBits =
+            var bitsBeforePadding =
                 NumberOfBitsInAdvancedRecordDataBeforeCompressionKneePoints + (this.NumFftBins * 7);
-            var zeroByteAlignmentPadding = ((globalWaitingBits + 23) / 24 * 24) - globalWaitingBits;
+            var zeroByteAlignmentPadding = ((bitsBeforePadding + 23) / 24 * 24) - bitsBeforePadding;
             // This must match the writer's padding, or every single-mic threshold after it is
             // shifted.
             unpacker.RetrieveBitsAsValue(zeroByteAlignmentPadding);

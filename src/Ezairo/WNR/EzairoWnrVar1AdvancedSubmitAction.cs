@@ -90,11 +90,11 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
             // The front-input calibration is interpolated onto the same sample rate and bin count
             // the calculator uses, then truncated to whole numbers.
             var inputCal = new FftBins(SampleRate, NumFftBins).InterpolateToBins(eulearActionParams.Scheme2FrontInputCal(false)).Select(x => (int) x).ToArray();
-            var gainAdaps = eulearActionParams.GetGainAdjusts().Select(x => (int) x).ToArray();
+            var gainAdjusts = eulearActionParams.GetGainAdjusts().Select(x => (int) x).ToArray();
             var wnrCalc = new EzairoWnrVar1Calculator(
                 new FftBins(SampleRate, NumFftBins),
                 inputCal,
-                gainAdaps,
+                gainAdjusts,
                 enabled,
                 dualMicModeEnabled,
                 dualMicDetectionThreshold,

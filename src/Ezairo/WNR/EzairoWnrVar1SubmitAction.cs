@@ -74,13 +74,13 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
             Validate(dualMicModeEnabled, inputMode, dualMicDetectionThreshold, dualMicDetectionChiSquaredThreshold);
 
             var inputCal = new FftBins(SampleRateHz, NumFftBins).InterpolateToBins(eulearActionParams.Scheme2FrontInputCal(false)).Select(x => (int) x).ToArray();
-            var gainAdaps = eulearActionParams.GetGainAdjusts().Select(x => (int) x).ToArray() ;
+            var gainAdjusts = eulearActionParams.GetGainAdjusts().Select(x => (int) x).ToArray() ;
             // Fixed at 200 ms, which lies within the 2..2000 ms range the advanced action allows.
             const int suppressionTimeConstant = 200; // Stick to the hardcoded time constant for now.
             var wnrCalc = new EzairoWnrVar1Calculator(
                 new FftBins(SampleRateHz, NumFftBins),
                 inputCal,
-                gainAdaps,
+                gainAdjusts,
                 enabled,
                 dualMicModeEnabled,
                 dualMicDetectionThreshold,

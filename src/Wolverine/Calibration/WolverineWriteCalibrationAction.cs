@@ -98,15 +98,15 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.Calibration
             calDataInfoHeader.Add(WolverineCalibrationCommon.EndOfHeaderIdentifier);
             calDataInfoHeader[0] = calDataInfoHeader.Count/2;
             // A leading placeholder word is later replaced by the block command word.
-            var compresedCalDataInfoHeader = new List<int>
+            var compressedCalDataInfoHeader = new List<int>
             {
                 0
             };
-            compresedCalDataInfoHeader.AddRange(Compress(calDataInfoHeader));
+            compressedCalDataInfoHeader.AddRange(Compress(calDataInfoHeader));
 
             var submitWords = new List<int>();
 
-            submitWords.AddRange(compresedCalDataInfoHeader
+            submitWords.AddRange(compressedCalDataInfoHeader
                 .Concat(calDataBlocks));
 
 

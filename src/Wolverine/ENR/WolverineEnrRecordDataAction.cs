@@ -102,9 +102,9 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ENR
         private static void UnpackRecordDataFromGroupsIn(IVariableBitValuesUnpacker unpacker, IEnumerable<PropertyItem> propertyItems, IEnumerable<RecordDataPackingInfo> packingInfos)
         {
             var packingInfosArray = packingInfos as IList<RecordDataPackingInfo> ?? packingInfos.ToList();
-            foreach (var texture in propertyItems)
+            foreach (var channelGroup in propertyItems)
             {
-                UnpackRecordDataFromGroup(unpacker, texture, packingInfosArray);
+                UnpackRecordDataFromGroup(unpacker, channelGroup, packingInfosArray);
             }
         }
 

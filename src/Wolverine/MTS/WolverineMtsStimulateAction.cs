@@ -102,8 +102,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MTS
 
         private long CalculateLevelWord(decimal toneLeveldB, decimal referenceToneHz, PropertyItem calibration)
         {
-            var scratch = new decimal[FftBins.NumberOfBins];
-            var calInterpreter = new CalibrationInterpreterScheme1(calibration, scratch, FftBins);
+            var zeroGainAdjusts = new decimal[FftBins.NumberOfBins];
+            var calInterpreter = new CalibrationInterpreterScheme1(calibration, zeroGainAdjusts, FftBins);
             // The level is referenced to the total-output calibration, interpolated at the
             // reference tone.
             decimal totalOutputReferenceTone = calInterpreter.TotalOutputCalPoints.GetInterpolatedYValueAt(referenceToneHz);

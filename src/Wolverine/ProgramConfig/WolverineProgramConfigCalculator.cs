@@ -16,8 +16,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.ProgramConfig
 
             // The channel calibration array is all zeros, so only the total-output calibration is
             // applied.
-            var channelCalibrationToo = new decimal[fftBins.NumberOfBins];
-            CalibrationInterpreter = new CalibrationInterpreterScheme1(calibration, channelCalibrationToo, fftBins);
+            var zeroGainAdjusts = new decimal[fftBins.NumberOfBins];
+            CalibrationInterpreter = new CalibrationInterpreterScheme1(calibration, zeroGainAdjusts, fftBins);
         }
 
         private FftBins FftBins { get; set; }

@@ -103,9 +103,9 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
             decimal level = note[TuneAlertsNotePropertyItemIds.Level_dB].GetDecimal();
             decimal freq = note[TuneAlertsNotePropertyItemIds.Frequency_Hz].GetDecimal();
 
-            var channelCalibrationToo = new decimal[FftBins.NumberOfBins];
+            var zeroGainAdjusts = new decimal[FftBins.NumberOfBins];
     
-            CalibrationInterpreterScheme1 calibrationInterpreter = new CalibrationInterpreterScheme1(calibration, channelCalibrationToo, FftBins);
+            CalibrationInterpreterScheme1 calibrationInterpreter = new CalibrationInterpreterScheme1(calibration, zeroGainAdjusts, FftBins);
             var calPointsAtFrequency = calibrationInterpreter.TotalOutputCalPoints.GetInterpolatedYValueAt(freq);
             // Dividing by 3.01 turns dB into steps of a factor of two in power. The exponent is
             // then halved because the word scales amplitude.

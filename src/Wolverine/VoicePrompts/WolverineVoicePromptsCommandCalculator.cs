@@ -20,8 +20,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
 
         public int GetWriteNextBlockCommand()
         {
-            const int kooSubcommand = 14;
-            return GenerateWriteCommand(kooSubcommand);
+            const int nextBlockSubcommand = 14;
+            return GenerateWriteCommand(nextBlockSubcommand);
         }
 
         public int GetReadFirstBlockCommand(int eventId)
@@ -31,15 +31,15 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
 
         public int GetPlayPromptCommand()
         {
-            const int oooSubcommand = 15;
+            const int playPromptSubcommand = 15;
             // Subcommand 15 means play prompt when written and maximum block count when read.
-            return GenerateWriteCommand(oooSubcommand);
+            return GenerateWriteCommand(playPromptSubcommand);
         }
 
         public int GetReadMaxBlocksCommand()
         {
-            const int oooSubcommand = 15;
-            return GenerateReadCommand(oooSubcommand);
+            const int maxBlocksSubcommand = 15;
+            return GenerateReadCommand(maxBlocksSubcommand);
         }
 
         private int GenerateWriteCommand(int subCommand)

@@ -30,13 +30,13 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
             // Read-modify-write: the header is read back and only word 0 is changed. The volume,
             // block count, custom id and any sample words read with it are written back unchanged.
             int readCommandCode = commandStrategy.GetReadFirstBlockCommand(eventIdToSetEnabledState);
-            var responseWords = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, 30);
-            var bytes = Word20BitToBytes.Unpack(responseWords).ToList();
-            bytes[0] = isEnabled ? 1 : 0;
-            var words = Word20BitToBytes.Pack(bytes);
+            var responseBytes = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, 30);
+            var headerWords = Word20BitToBytes.Unpack(responseBytes).ToList();
+            headerWords[0] = isEnabled ? 1 : 0;
+            var headerBytes = Word20BitToBytes.Pack(headerWords);
 
             var writeCommandCode = commandStrategy.GetWriteFirstBlockCommand(eventIdToSetEnabledState);
-            eulearActionParams.ConnectionAgent.SendData(writeCommandCode, words);
+            eulearActionParams.ConnectionAgent.SendData(writeCommandCode, headerBytes);
 
             return EmptyActionResult;
         }

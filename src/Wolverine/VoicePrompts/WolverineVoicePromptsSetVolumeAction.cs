@@ -22,23 +22,23 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
             var commandStrategy = new WolverineVoicePromptsCommandCalculator();
 
             // The volume comes from the device's Volume_dB property, not from the action input.
-            var eventNameToSetEnabledState = eulearActionParams.PropertyToActOn[VoicePromptsSetVolumeActionIds.EventNameToSetVolume].AsChoice().Value.ChoiceIdentifier;
-            var eventIdToSetEnabledState = VoicePromptEventsInfo.EventIdFromEventName(eventNameToSetEnabledState);
+            var eventNameToSetVolume = eulearActionParams.PropertyToActOn[VoicePromptsSetVolumeActionIds.EventNameToSetVolume].AsChoice().Value.ChoiceIdentifier;
+            var eventIdToSetVolume = VoicePromptEventsInfo.EventIdFromEventName(eventNameToSetVolume);
 
             var volume =
                 eulearActionParams.DeviceToActOn.Properties[VoicePromptsPropertyItemIds.VoicePromptsModule][
-                    eventNameToSetEnabledState][VoicePromptsPropertyItemIds.Volume_dB].AsNumeric().Value;
+                    eventNameToSetVolume][VoicePromptsPropertyItemIds.Volume_dB].AsNumeric().Value;
 
             // Read-modify-write: only word 2, the volume, is replaced. All other words read from
             // the first block are written back unchanged.
-            int readCommandCode = commandStrategy.GetReadFirstBlockCommand(eventIdToSetEnabledState);
-            var responseWords = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, 30);
-            var bytes = Word20BitToBytes.Unpack(responseWords).ToList();
-            bytes[2] = VolumeCalculator.VolumeToDspFormat(volume);
-            var words = Word20BitToBytes.Pack(bytes);
+            int readCommandCode = commandStrategy.GetReadFirstBlockCommand(eventIdToSetVolume);
+            var responseBytes = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, 30);
+            var headerWords = Word20BitToBytes.Unpack(responseBytes).ToList();
+            headerWords[2] = VolumeCalculator.VolumeToDspFormat(volume);
+            var headerBytes = Word20BitToBytes.Pack(headerWords);
 
-            var writeCommandCode = commandStrategy.GetWriteFirstBlockCommand(eventIdToSetEnabledState);
-            eulearActionParams.ConnectionAgent.SendData(writeCommandCode, words);
+            var writeCommandCode = commandStrategy.GetWriteFirstBlockCommand(eventIdToSetVolume);
+            eulearActionParams.ConnectionAgent.SendData(writeCommandCode, headerBytes);
 
             return EmptyActionResult;
         }

@@ -89,10 +89,10 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
 
         public long GetMicMatchWord()
         {
-            var groupOne = (double)Calibration[6.ToString()].AsNumericCollection().Values.First();
+            var micSensitivityCal = (double)Calibration[6.ToString()].AsNumericCollection().Values.First();
             // 262144 is 2^18, so zero calibration gives 262144. The exponent is the first value of
             // calibration group 6 divided by 200.
-            var matchBuffer = 262144 * Math.Pow(10.0, groupOne / 200.0);
+            var matchBuffer = 262144 * Math.Pow(10.0, micSensitivityCal / 200.0);
             var roundedMatchBuffer = CommonMath.StandardRound((decimal)matchBuffer, 0);
             // The clip keeps the result within an unsigned 20-bit word.
             var clippedMatchBuffer = CommonMath.ClipToLimits((decimal)roundedMatchBuffer, 0.0m, 1048575.0m);
