@@ -134,8 +134,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.MCNS
         {
             // The start-bin field is 7 bits for 128 FFT bins and 6 bits for any other count. The
             // same width must be used to unpack as was used to pack.
-            var numChannelStratBins = (NumFftBins == 128 ? 7 : 6);
-            return numChannelStratBins;
+            return NumFftBins == 128 ? 7 : 6;
         }
 
         private static void PackArray(IVariableBitValuesPacker packer, int[] itemsToPack, int numBitsPerItem)

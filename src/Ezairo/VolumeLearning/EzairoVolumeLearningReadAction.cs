@@ -94,7 +94,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.VolumeLearning
         /// </summary>
         private int AlphaWordToTimeConstant_mins(int dspWord)
         {
-            if ((int) ScalingFactor == dspWord)
+            if (ScalingFactor == dspWord)
             {
                 return 0;
             }

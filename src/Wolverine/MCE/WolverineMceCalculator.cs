@@ -110,7 +110,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.MCE
         {
             // A zero time constant or zero sample rate throws a divide-by-zero.
             return ((decimal.One / ExpansionRatio - decimal.One) * 25 - 2) * 1000 * FftBins.NumberOfBins /
-                   (decimal) FftBins.SampleRateHz / timeConstantMillisec;
+                   FftBins.SampleRateHz / timeConstantMillisec;
         }
 
         private static long RoundAndClipTo20BitSignedNumber(decimal valueToRoundAndClip)

@@ -56,8 +56,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
             // The low four bits hold the enabled flag and bits 4 to 19 the custom id. For example,
             // 0x00031 gives enabled true and custom id 3.
             var headerWord = (int)readWords.First();
-            var enabled = (headerWord & (int)0b1111) != 0;
-            var customId = (headerWord & (int)0xFFFF0) >> 4;
+            var enabled = (headerWord & 0b1111) != 0;
+            var customId = (headerWord & 0xFFFF0) >> 4;
 
             // The event name is read again from the action parameters, so it must match the one
             // used to choose the command.

@@ -113,7 +113,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.TuneAlerts
 
             // 524288 is 2^19, so the product is clipped to 0..524287, the largest 19-bit value.
             // For example, target - compensation + 1 = 0 gives 2^19, which is clipped to 524287.
-            return (int)((decimal)((int)524288 * Math.Pow(2, (((double)target - ChannelCompensation + 1) / 2))).StandardRound()).ClipToLimits(0, 524287);            
+            return (int)((decimal)(524288 * Math.Pow(2, (((double)target - ChannelCompensation + 1) / 2))).StandardRound()).ClipToLimits(0, 524287);            
         }
 
         private long GetCoefficientWord(PropertyItem note)

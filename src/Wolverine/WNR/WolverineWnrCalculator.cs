@@ -81,10 +81,9 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
             var threshold = (DualMicDetectionThreshold + averageInputCal) / 3.01m - chanCompensation;
             // The threshold is scaled by 4096, then clipped to the signed 20-bit range.
             var thresholdWord = CommonMath.StandardRound(4096 * threshold);
-            var clippedThresholdWord = (decimal)CommonMath.ClipToLimits(thresholdWord, -524288, 524287);
+            var clippedThresholdWord = CommonMath.ClipToLimits(thresholdWord, -524288, 524287);
             // Masking to 20 bits stores negatives as two's complement, e.g. -1 becomes 0xFFFFF.
-            var wolverineFormattedThresholdWord = ((long)clippedThresholdWord) & 0x0fffff;
-            return wolverineFormattedThresholdWord;
+            return ((long)clippedThresholdWord) & 0x0fffff;
         }
 
         public long GetMicMatchWord()
@@ -95,9 +94,8 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
             var matchBuffer = 262144 * Math.Pow(10.0, micSensitivityCal / 200.0);
             var roundedMatchBuffer = CommonMath.StandardRound((decimal)matchBuffer, 0);
             // The clip keeps the result within an unsigned 20-bit word.
-            var clippedMatchBuffer = CommonMath.ClipToLimits((decimal)roundedMatchBuffer, 0.0m, 1048575.0m);
-            var wolverineFormattedMatchBuffer = (long)clippedMatchBuffer;
-            return wolverineFormattedMatchBuffer;
+            var clippedMatchBuffer = CommonMath.ClipToLimits(roundedMatchBuffer, 0.0m, 1048575.0m);
+            return (long)clippedMatchBuffer;
         }
 
         public long GetNumLowFrequencySuppressionBinsWord()
@@ -113,7 +111,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
             // Zero SuppressionTimeConstantms or a zero sample rate divides by zero here. A larger
             // time constant gives a smaller word.
             var roundedWord = CommonMath.StandardRound(34019.933554817275747508305650m * numFftBins * 1000.0m / (sampleRateHz * SuppressionTimeConstantms), 0);
-            int clippedWord = (int)CommonMath.ClipToLimits((decimal)roundedWord, 0, 1048575);
+            int clippedWord = (int)CommonMath.ClipToLimits(roundedWord, 0, 1048575);
             return clippedWord;
         }
 
