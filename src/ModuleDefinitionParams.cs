@@ -13,7 +13,7 @@ namespace TorreVik.Eulear.EulearApi
             Options = options;
             // Manufacturer 3002 gets a packer factory built with false; every other manufacturer
             // gets true.
-            RecordDataBitValuePackerFactory = new VariableBitValuePackerFactory(FirmwareInfo.ManufacturerId != 3002);
+            RecordDataBitValuePackerFactory = new VariableBitValuePackerFactory(FirmwareInfo.ManufacturerId != DORRAVEL.DorravelConstants.DorravelManufacturerId);
         }
 
         /// <summary>

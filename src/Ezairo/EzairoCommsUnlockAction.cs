@@ -28,7 +28,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo
             {
                 // A read of zero values is enough as a probe; only the communications exception
                 // counts as an unlock failure.
-                eulearActionParams.ConnectionAgent.ReadData(0x800140, 0);
+                eulearActionParams.ConnectionAgent.ReadData(EzairoFirmwareTableInterpreter.BaseReadFirmwareConfigCommand, 0);
             }
             catch (DspCommunicationsException)
             {

@@ -11,7 +11,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine
     /// </summary>
     public IEnumerable<IEnumerable<long>> ToBlocks(IEnumerable<long> words)
     {
-      const int wordBlockSize = 12;
+      const int wordBlockSize = WolverineConstants.Num20BitWordsPerBlock;
       return words.Batch(wordBlockSize, Utilities.WordRepacker.Word20BitToBytes.Pack);
     }
   }

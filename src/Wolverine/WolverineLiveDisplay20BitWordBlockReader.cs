@@ -20,14 +20,14 @@ namespace TorreVik.Eulear.EulearApi.Wolverine
             // The empty send tells the device to latch live display data before the block reads.
             connectionAgent.SendData(LiveDisplayReadCommandId, new long[] {});
             // Each block holds 12 words, so round up. Example: 25 words need 3 blocks.
-            int numBlocksToRead = (Num20BitWordsToRead + 12 - 1)/12;
+            int numBlocksToRead = (Num20BitWordsToRead + WolverineConstants.Num20BitWordsPerBlock - 1)/WolverineConstants.Num20BitWordsPerBlock;
             var words20Bit = new List<long>();
             for (int i = 1; i <= numBlocksToRead; i++)
             {
                 // Blocks are numbered from 1, shifted into bits 9 and up.
                 int commandForBlock = 0x41FD | (i << 9); 
                 IEnumerable<long> encodedLiveDisplayWords = connectionAgent.ReadData(
-                    commandForBlock, 30);
+                    commandForBlock, WolverineConstants.NumBytesPer20BitWordBlock);
                 words20Bit.AddRange(Word20BitToBytes.Unpack(encodedLiveDisplayWords));
             }
 

@@ -33,7 +33,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine
             if (inputModuleIdentifier == InputModuleIdentifier)
             {
                 dbSens = eulearActionParams.DeviceToActOn.Properties[
-                    PropertyItemIds.Framework.StandardPropertyItemIds.CalibrationModule][7.ToString()]
+                    PropertyItemIds.Framework.StandardPropertyItemIds.CalibrationModule][CalibrationIdsScheme1.CalibrationIdTelecoilSensitivity.ToString()]
                     .AsNumericCollection().Values.First();
             }
             return Enumerable.Repeat(dbSens, numFftBins);

@@ -31,7 +31,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS
         {
             // Example: 100 dBSPL, 0 dB cal and an FFT gain of 0 give 65536*27.76/3.01, about
             // 604403.
-            return 65536 * (value_dBSPL - outputCal_dB - 72.24m + EzairoCommonMethods.GetFftGainFor(numberOfFftBins)) / 3.01m;
+            return 65536 * (value_dBSPL - outputCal_dB - EzairoConstants.PlatformSpecificOutputGain + EzairoCommonMethods.GetFftGainFor(numberOfFftBins)) / 3.01m;
         }
 
         public static IEnumerable<decimal> CreateUnroundedDspOutpuMagnitudeWithFlatCalWords(this IEnumerable<decimal> flatCalOffsetsInFftBins_dB, decimal outputMagnitude_dBSPL, decimal outputCal_dB)
@@ -87,7 +87,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.CAS
         {
             // Example: a net 72.24 dB across gain, adjust and both calibrations gives 0, and each
             // further 6.02 dB adds 65536.
-            return 65536 * (gain_dB + gainAdjust_dB - inputCal_dB - outputCal_dB - 72.24m) / 6.02m;
+            return 65536 * (gain_dB + gainAdjust_dB - inputCal_dB - outputCal_dB - EzairoConstants.PlatformSpecificOutputGain) / 6.02m;
         }
 
         private static decimal GetUnroundedDspGainWithFlatCalWord(decimal gain_dB, decimal flatCalOffset, decimal gainAdjust_dB, decimal inputCal_dB, decimal outputCal_dB)

@@ -70,8 +70,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
             var powerInChannelItems = new List<PropertyItem>();
             // There are 16 channels. Each channel's StartBin defaults to its own index, and the
             // channel groups are named "0" to "15".
-            const int channelIndices = 16;
-            for (int index = 0; index < channelIndices; ++index)
+            for (int index = 0; index < EzairoPowerInConstants.NumChannels; ++index)
             {
                 var powerInChannelPropertyItems = new PropertyItem[]
                 {

@@ -16,7 +16,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
         {
             // Same address and word count as the total power action, so both see the same 16
             // channel values.
-            var words = eulearActionParams.ConnectionAgent.ReadData(0x8224A2, 16);
+            var words = eulearActionParams.ConnectionAgent.ReadData(EzairoPowerInConstants.ReadChannelLog2PowerCommand, EzairoPowerInConstants.NumChannels);
             var log2PowerValues = new NumericCollectionPropertyItem(PropertyItemIds.PowerIn.PowerInReadChannelValuesRawActionIds.Out.ChannelLog2PowerValues);
             foreach (var word in words)
             {

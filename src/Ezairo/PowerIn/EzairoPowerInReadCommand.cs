@@ -21,12 +21,12 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
 
         public PowerInReadSubCommand GetReadConfigCommand()
         {
-            return new PowerInReadSubCommand(0x8204A2, 0x8004A2, 2);
+            return new PowerInReadSubCommand(EzairoPowerInConstants.ReadConfigCommand, EzairoPowerInConstants.WriteConfigCommand, 2);
         }
 
         public PowerInReadSubCommand GetReadChannelNumBinsCommand()
         {
-            return new PowerInReadSubCommand(0x8214A2, 0x8014A2, 16);
+            return new PowerInReadSubCommand(EzairoPowerInConstants.ReadChannelNumBinsCommand, EzairoPowerInConstants.WriteChannelNumBinsCommand, EzairoPowerInConstants.NumChannels);
         }
 
         public ConfigSettings DecodeConfigWords(IEnumerable<long> words)

@@ -24,7 +24,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
 
         public override IEnumerable<PropertyItem> DoAction(EulearActionParams eulearActionParams)
         {
-            var readWords = eulearActionParams.ConnectionAgent.ReadData(0x8224A2, 16).ToArray();
+            var readWords = eulearActionParams.ConnectionAgent.ReadData(EzairoPowerInConstants.ReadChannelLog2PowerCommand, EzairoPowerInConstants.NumChannels).ToArray();
             // Uses the start bins held in the module, not the ones on the device, so they must be
             // read first or the result uses a stale split.
             var startBins = ((PropertyGroup)eulearActionParams.DeviceToActOn.Properties[PropertyItemIds.Framework.StandardPropertyItemIds.GlobalModules][PropertyItemIds.PowerIn.PowerInPropertyItemIds.PowerInModule][PropertyItemIds.PowerIn.PowerInPropertyItemIds.Channels]).Select(channel => (int)channel[PropertyItemIds.PowerIn.PowerInPropertyItemIds.StartBin].GetDecimal()).ToArray();

@@ -48,12 +48,12 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.PowerIn
         {
             var list = new List<PowerInWriteSubCommand>
             {
-                new PowerInWriteSubCommand(0x8004A2, 0x8204A2, GetConfigWords()),
+                new PowerInWriteSubCommand(EzairoPowerInConstants.WriteConfigCommand, EzairoPowerInConstants.ReadConfigCommand, GetConfigWords()),
             };
 
             if (this.PowerInEnabled)
             {
-                list.Add(new PowerInWriteSubCommand(0x8014A2, 0x8214A2, GetChannelNumBinWords()));
+                list.Add(new PowerInWriteSubCommand(EzairoPowerInConstants.WriteChannelNumBinsCommand, EzairoPowerInConstants.ReadChannelNumBinsCommand, GetChannelNumBinWords()));
             }
 
             return list;

@@ -30,15 +30,14 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.RemoteControl
             var minVolume = outputProperties[RemoteControlReadActionIds.Out.MinVolume_dB].AsNumeric();
             var programMask = outputProperties[RemoteControlReadActionIds.Out.ValidProgramsMask].AsNumeric();
             const int firmwareResolution = 0x10000;
-            var googleObsolete_dbState = 6.02m;
 
             // Each volume word is a fixed-point value divided by 0x10000 and multiplied by 6.02
             // dB, then rounded to a whole dB. For example, if the conversion yields 0x20000, that
             // is 2 * 6.02 = 12.04, which rounds to 12 dB.
-            currentVolume.Value = (int)CommonMath.StandardRound((FixedPointType.S23F0.FixedPointToDecimal(readValues[0]) / firmwareResolution) * googleObsolete_dbState, 0);
+            currentVolume.Value = (int)CommonMath.StandardRound((FixedPointType.S23F0.FixedPointToDecimal(readValues[0]) / firmwareResolution) * StandardConstants.DecibelGainToLogBase2, 0);
             currentProgramIndex.Value = (int)readValues[1];
-            maxVolume.Value = (int)CommonMath.StandardRound((FixedPointType.S23F0.FixedPointToDecimal(readValues[2]) / firmwareResolution) * googleObsolete_dbState, 0);
-            minVolume.Value = (int)CommonMath.StandardRound((FixedPointType.S23F0.FixedPointToDecimal(readValues[3]) / firmwareResolution) * googleObsolete_dbState, 0);
+            maxVolume.Value = (int)CommonMath.StandardRound((FixedPointType.S23F0.FixedPointToDecimal(readValues[2]) / firmwareResolution) * StandardConstants.DecibelGainToLogBase2, 0);
+            minVolume.Value = (int)CommonMath.StandardRound((FixedPointType.S23F0.FixedPointToDecimal(readValues[3]) / firmwareResolution) * StandardConstants.DecibelGainToLogBase2, 0);
             // The cast to byte keeps only the low 8 bits, so at most eight programs can appear in
             // the mask.
             var firmwareMask = (byte)readValues[4];

@@ -51,7 +51,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
 				decimal get2ccValue = 6.02m * binInputLevelValue / 65536 +
 				                      (binInputCal - gainAdjust) +
 				                      binOutputCal +
-				                      72.24m;
+				                      EzairoConstants.PlatformSpecificOutputGain;
 
 				bin2ccCouplerGains_dB.Add(CommonMath.StandardRound(get2ccValue, 0));
 			}

@@ -66,7 +66,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
             for (var i = 0; i < this.NumFftBins; i++)
             {
                 //(6.02 / 65536) * rawData + (binCalVal - gainAdjust) + couplerCalVal + 72.24 = Bin Gain (dB)
-                binGains.Add(CommonMath.StandardRound(((decimal)6.02 * (decimal)rawData[n + i] / (decimal)65536) + (binInputCals[i] - gainAdjusts[i]) + couplerCals[i] + (decimal)72.24, 0));
+                binGains.Add(CommonMath.StandardRound(((decimal)6.02 * (decimal)rawData[n + i] / (decimal)65536) + (binInputCals[i] - gainAdjusts[i]) + couplerCals[i] + EzairoConstants.PlatformSpecificOutputGain, 0));
             }
 
             var pi_binInputLevels = new NumericCollectionPropertyItem(WdrcGetBinInputsAnd2ccCouplerGainsActionIds.Out.BinInputLevels_dBSPL);

@@ -60,7 +60,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
             for (var i = 0; i < numChannels; i++)
             {
                 //( 3.01/65536 ) * rawData + couplerCalVal - FFTGain + 72.24 = Channel Output Level ( dBSPL )
-                channelOutputLevels.Add(CommonMath.StandardRound(((decimal)3.01 * (decimal)rawData[i] / (decimal)65536) + channelInputCalVals[i] - gainForFftWindowing + (decimal)72.24, 0));
+                channelOutputLevels.Add(CommonMath.StandardRound(((decimal)3.01 * (decimal)rawData[i] / (decimal)65536) + channelInputCalVals[i] - gainForFftWindowing + EzairoConstants.PlatformSpecificOutputGain, 0));
             }
 
 

@@ -54,7 +54,7 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.WDRC
                 // Output level adds the calibration and a fixed 72.24 offset to the device value
                 // and takes away the FFT bin gain; a raw value of 65536 adds 3.01 dB to that sum.
                 decimal channelLevel =
-                    3.01m * combinedData[i] / 65536m + channelOutputCals[i] - binGain + 72.24m;
+                    3.01m * combinedData[i] / 65536m + channelOutputCals[i] - binGain + EzairoConstants.PlatformSpecificOutputGain;
                 outputNumerators.Add(CommonMath.StandardRound(channelLevel, 0));
             }
 

@@ -89,7 +89,7 @@ namespace TorreVik.Eulear.EulearApi.PropertyItems.PropertyInterpreters
             {
                 // Scheme1 keeps the delay as the first value of the numeric collection with
                 // identifier "9".
-                PropertyItem = calibrationPropertyGroup[9.ToString()].AsNumericCollection();
+                PropertyItem = calibrationPropertyGroup[CalibrationIdsScheme1.CalibrationIdFbcBulkDelay.ToString()].AsNumericCollection();
             }
 
             private NumericCollectionPropertyItem PropertyItem { get; set; }

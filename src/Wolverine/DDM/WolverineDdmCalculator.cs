@@ -58,7 +58,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.DDM
 
         public long GetOmniDirectionalGainWord()
         {
-            PropertyItem omniDirectionalGain = Calibration[5.ToString()];
+            PropertyItem omniDirectionalGain = Calibration[CalibrationIdsScheme1.CalibrationIdMicDelay.ToString()];
 
             double omniDirectionalGaindB =
                 (double)omniDirectionalGain.AsNumericCollection().Values.First() / 1e7;
@@ -104,7 +104,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.DDM
 
         public long GetMicMatchGainWord()
         {
-            PropertyItem micDynamicRangeCompression = Calibration[6.ToString()];
+            PropertyItem micDynamicRangeCompression = Calibration[CalibrationIdsScheme1.CalibrationIdMicSensitivity.ToString()];
 
             double synchronizationGaindB =
                 (double)micDynamicRangeCompression.AsNumericCollection().Values.First();

@@ -30,7 +30,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
             // Read-modify-write: the header is read back and only word 0 is changed. The volume,
             // block count, custom id and any sample words read with it are written back unchanged.
             int readCommandCode = commandStrategy.GetReadFirstBlockCommand(eventIdToSetEnabledState);
-            var responseBytes = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, 30);
+            var responseBytes = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, WolverineConstants.NumBytesPer20BitWordBlock);
             var headerWords = Word20BitToBytes.Unpack(responseBytes).ToList();
             headerWords[0] = isEnabled ? 1 : 0;
             var headerBytes = Word20BitToBytes.Pack(headerWords);

@@ -32,7 +32,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
             // Read-modify-write: only word 2, the volume, is replaced. All other words read from
             // the first block are written back unchanged.
             int readCommandCode = commandStrategy.GetReadFirstBlockCommand(eventIdToSetVolume);
-            var responseBytes = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, 30);
+            var responseBytes = eulearActionParams.ConnectionAgent.ReadData(readCommandCode, WolverineConstants.NumBytesPer20BitWordBlock);
             var headerWords = Word20BitToBytes.Unpack(responseBytes).ToList();
             headerWords[2] = VolumeCalculator.VolumeToDspFormat(volume);
             var headerBytes = Word20BitToBytes.Pack(headerWords);

@@ -38,7 +38,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
 
             // Total count of 12-word blocks: 4 header words plus the sample words, rounded up. For
             // example, 20 samples give (20 + 15) / 12 = 2, and 0 samples give 1.
-            var promptSampleBlockCountPlus1 = (writtenWords.Count + 4 + 12 - 1) / 12;
+            var promptSampleBlockCountPlus1 = (writtenWords.Count + 4 + WolverineConstants.Num20BitWordsPerBlock - 1) / WolverineConstants.Num20BitWordsPerBlock;
 
             var firstWords = new List<long>()
             {
@@ -50,17 +50,17 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.VoicePrompts
             // The first block carries 8 sample words after the 4 header words.
             firstWords.AddRange(writtenWords.Take(8));
 
-            var firstBlockPaddedWords = firstWords.PadOrTruncate(12, 0);
+            var firstBlockPaddedWords = firstWords.PadOrTruncate(WolverineConstants.Num20BitWordsPerBlock, 0);
             eulearActionParams.ConnectionAgent.SendData(firstBlockCommand, Word20BitToBytes.Pack(firstBlockPaddedWords));
 
             var remainingWords = writtenWords.Skip(8);
             // The remaining words go in blocks of 12, and the last block is padded with zeros.
-            var remainingWordBlocks = remainingWords.Batch(12);
+            var remainingWordBlocks = remainingWords.Batch(WolverineConstants.Num20BitWordsPerBlock);
 
             var nextBlockCommand = commandStrategy.GetWriteNextBlockCommand();
             foreach (var remainingWordBlock in remainingWordBlocks)
             {
-                var blockPaddedWords = remainingWordBlock.PadOrTruncate(12, 0);
+                var blockPaddedWords = remainingWordBlock.PadOrTruncate(WolverineConstants.Num20BitWordsPerBlock, 0);
                 eulearActionParams.ConnectionAgent.SendData(nextBlockCommand, Word20BitToBytes.Pack(blockPaddedWords));
             }
 

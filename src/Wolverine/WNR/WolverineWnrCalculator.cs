@@ -88,7 +88,7 @@ namespace TorreVik.Eulear.EulearApi.Wolverine.WNR
 
         public long GetMicMatchWord()
         {
-            var micSensitivityCal = (double)Calibration[6.ToString()].AsNumericCollection().Values.First();
+            var micSensitivityCal = (double)Calibration[CalibrationIdsScheme1.CalibrationIdMicSensitivity.ToString()].AsNumericCollection().Values.First();
             // 262144 is 2^18, so zero calibration gives 262144. The exponent is the first value of
             // calibration group 6 divided by 200.
             var matchBuffer = 262144 * Math.Pow(10.0, micSensitivityCal / 200.0);
