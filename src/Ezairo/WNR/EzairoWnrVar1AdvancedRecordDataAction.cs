@@ -12,7 +12,7 @@ using RecordDataActionIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItem
 
 namespace TorreVik.Eulear.EulearApi.Ezairo.WNR
 {
-    // NOTE Restriction, as of EULP-563, is to not actually change the record data emitted by this action.
+    // NOTE Restriction: this action must not actually change the record data it emits.
     // This method, therefore, has been configured to emit the exact same record data as the
     // WnrSetValuesToPresetAction.  This will allow us to use WnrAdvanced as the default model going forward,
     // without requiring any audiologists to take action or have any fitting changes.
