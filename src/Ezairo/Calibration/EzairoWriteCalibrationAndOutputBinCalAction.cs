@@ -31,8 +31,8 @@ namespace TorreVik.Eulear.EulearApi.Ezairo.Calibration
             var connectionAgent = eulearActionParams.ConnectionAgent;
             var directToEepromHistory = eulearActionParams.CommandHistories[CommandHistoryIds.DirectToEEPROM];
             var submitWords = CalcSubmitWords(eulearActionParams);
-            // A separate writer with 12 blocks, going through the direct-to-EEPROM command
-            // history.
+            // A separate writer, with the block id from bit 12, going through the direct-to-EEPROM
+            // command history.
             var readerWriter = new EzairoReaderWriter16WordBlocks(12, connectionAgent, directToEepromHistory, WriteOutputBinCalCommandId);
             readerWriter.Write(0, submitWords);
             return EulearAction.EmptyActionResult;
