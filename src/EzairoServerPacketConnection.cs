@@ -53,15 +53,13 @@ namespace TorreVik.Eulear.EulearApi
         public EzairoServerPacketTimings Timings
         {
             get { return this.timings; }
-            // The setter checks the current timings rather than the incoming value, so an assigned
-            // value is stored without these checks.
             set
             {
-                if (this.timings == null)
+                if (value == null)
                 {
                     throw new ArgumentNullException();
                 }
-                if (!this.timings.IsTransmissionAcknowledgementPossible)
+                if (!value.IsTransmissionAcknowledgementPossible)
                 {
                     throw new ArgumentException("The provided timings are not valid for sending commands");
                 }

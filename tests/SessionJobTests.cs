@@ -56,6 +56,17 @@ namespace TorreVik.Eulear.Tests
             Assert.Throws<InvalidOperationException>(() => eulear.ExecuteAction("GetFirmwareInfoAction", device));
         }
 
+        // Job 2: the packet connection refuses null timings and timings whose acknowledgement delay outlasts the send timeout.
+        [Fact]
+        public void PacketTimingsThatCannotAcknowledgeAreRefused()
+        {
+            var connection = (EzairoServerPacketConnection)Join("ezairo-packets", Stand("ezairo-1.txt"), out _).Connection;
+            var ms = new Func<int, TimeSpan>(n => TimeSpan.FromMilliseconds(n));
+            Assert.Throws<ArgumentNullException>(() => connection.Timings = null);
+            Assert.Throws<ArgumentException>(() => connection.Timings = new EzairoServerPacketTimings(ms(300), ms(300), ms(300), ms(300), ms(1)));
+            Assert.True(connection.Timings.IsTransmissionAcknowledgementPossible);
+        }
+
         // Job 1: GetIsConnectedAction reads the chip identifier; another identifier reads as not connected.
         [Fact]
         public void EzairoGetIsConnectedReadsTheChipIdentifier()
