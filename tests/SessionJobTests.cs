@@ -56,7 +56,7 @@ namespace TorreVik.Eulear.Tests
             Assert.Throws<InvalidOperationException>(() => eulear.ExecuteAction("GetFirmwareInfoAction", device));
         }
 
-        // Job 2: the packet connection refuses null timings and timings whose acknowledgement delay outlasts the send timeout.
+        // Job 2: the packet connection refuses null timings and timings whose acknowledgement delay is not shorter than the send timeout.
         [Fact]
         public void PacketTimingsThatCannotAcknowledgeAreRefused()
         {
